@@ -159,4 +159,27 @@ namespace MirPlugin
             }
         }
     }
+
+    /// <summary>
+    /// 自动变量类型,合计变化时跳转到标签
+    /// </summary>
+    public class AutoValueType
+    {
+        public string GotoLabel { get; set; }
+        public HashSet<AutoValueValue> Keys { get; set; }
+        public string ResultKey { get; set; }
+        public int Sum { get; set; }
+    }
+
+    /// <summary>
+    /// 自动变量的值
+    /// </summary>
+    public class AutoValueValue
+    {
+        public int Value { get; set; }
+        public string Type { get; set; }
+        public string Table { get; set; }
+        public string Key { get; set; }
+        public string UserName { get; set; }
+    }
 }

@@ -3,19 +3,6 @@ using System.Collections.Generic;
 
 namespace MirPlugin
 {
-    public interface IConfig
-    {
-        string Get(string keyName);
-
-        void Set(string keyName, string value);
-
-        void SetNotRefresh(string keyName, string value);
-
-        void Refresh();
-
-        void Save();
-    }
-
     public class ConfigFactory
     {
         private List<Action<IConfig>> RegisterList = new List<Action<IConfig>>();

@@ -246,11 +246,13 @@ namespace MirPlugin
                 }
                 else if (part == "week")
                 {
-                    part = "wk";
+                    // Week of the year, the week of 1 January being week 1, weeks starting on Sunday.
+                    part = "'" + System.Globalization.CultureInfo.InvariantCulture.Calendar.GetWeekOfYear(dt.Value, System.Globalization.CalendarWeekRule.FirstDay, DayOfWeek.Sunday) + "'";
                 }
                 else if (part == "weekday")
                 {
-                    part = "dw";
+                    // Day of the week, Sunday = 1 to Saturday = 7.
+                    part = "'" + ((int)dt.Value.DayOfWeek + 1) + "'";
                 }
                 else if (part == "hour")
                 {

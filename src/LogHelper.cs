@@ -147,8 +147,10 @@ namespace MirPlugin
 
         public static void InitializeLogSystem(string item, string currentPath)
         {
-            LogPath = currentPath;
             FileInfo file = new FileInfo(currentPath);
+            // The full path: Mono cannot open a relative path that holds "/\\" (baseDir + "\\" + file).
+            currentPath = file.FullName;
+            LogPath = currentPath;
             DirectoryInfo directory = new DirectoryInfo(file.DirectoryName);
             if (!directory.Exists)
             {

@@ -273,6 +273,8 @@ namespace MirPlugin
 
             res = res.Concat(MirPlugin.UserCmd.UserAttributeCmd.RegisterCmd());
 
+            res = res.Concat(MirPlugin.UserCmd.LeftMoneyPackageUserCmd.RegisterCmd());
+
 
 
             // A repeated key only logs a warning here. Both items still go on to registration, and

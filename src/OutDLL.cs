@@ -407,7 +407,7 @@ namespace MirPlugin
                     .Register(PointManagent.Register)
                     .Register(EventUserCmd.Register)
                     .Register(SchedulerFactory.Register)
-                    .Register(UserAttributeCacheFactory.Register)
+                    .Register(MirPlugin.Event.UserAttributeCacheFactory.Register)
                     .Register(AttributePosition.Register)
                     .Register(DataCacheFactory.Register)
                     .Execute()) {
@@ -498,6 +498,11 @@ namespace MirPlugin
         /// </summary>
         public static Dictionary<string,Tuple<string,Action>> ExecuteClickMapping = new Dictionary<string,Tuple<string,Action>>();
 
+        /// <summary>
+        /// Keeps the click delegates handed to the host menu alive.
+        /// </summary>
+        private static List<MenuClickAction> MenuClickActions = new List<MenuClickAction>();
+
         public static void CreateMenu()
         {
             try
@@ -567,10 +572,7 @@ namespace MirPlugin
                     // ExecuteClick only runs the actions; it does not add or remove entries, so
                     // enumerating the dictionary while doing so is allowed.
                     foreach (KeyValuePair<string, Tuple<string, Action>> item in ExecuteClickMapping) {
-                        // The debug entry is compared by its raw Guid constant, while the entry
-                        // itself was added under GetConfig of that constant, so the two must
-                        // resolve to the same string for it to be skipped.
-                        if (item.Key != ConfigConst.debugCache.Guid && item.Key != ConfigConst.GetConfig(ConfigConst.executeAll.Guid) && item.Value.Item2 != null && !string.IsNullOrEmpty(item.Key) && !string.IsNullOrEmpty(item.Value.Item1)) {
+                        if (item.Key != ConfigConst.GetConfig(ConfigConst.debugCache.Guid) && item.Key != ConfigConst.GetConfig(ConfigConst.executeAll.Guid) && item.Value.Item2 != null && !string.IsNullOrEmpty(item.Key) && !string.IsNullOrEmpty(item.Value.Item1)) {
                             ExecuteClick(item.Key);
                         }
                     }
@@ -586,7 +588,15 @@ namespace MirPlugin
                     ConfigHelper.Instance.Set(ConfigConst.debug, ConfigHelper.GetBool(ConfigHelper.Instance, ConfigConst.debug) ? "0" : "1");
                     LogHelper.Msg("change Debug status:" + (ConfigHelper.GetBool(ConfigHelper.Instance, ConfigConst.debug) ? "active" : "inactive"));
                 }));
-                                
+
+                // Each entry goes under the plug-in's menu item; its click runs ExecuteClick.
+                foreach (var item in ExecuteClickMapping) {
+                    var guid = item.Key;
+                    MenuClickAction click = () => ExecuteClick(guid);
+                    MenuClickActions.Add(click);
+                    TMainMenu_MenuItem_Add(hwnd, ToPChar(item.Value.Item1), click, IntPtr.Zero);
+                }
+
                 LogHelper.Info("Load the custom menu successfully...");
             }
             catch(Exception ex)

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Concurrent;
 using MirPlugin.Common;
-using MirPlugin.Data.FileFolder;
 using MirPlugin.Data;
 using MirPlugin.Event.UserAttributeCache;
 using MirPlugin.Event;

@@ -26,9 +26,7 @@ namespace MirPlugin
                 randomList = new Queue<int>(Enumerable.Range(0, count).OrderBy(x => Guid.NewGuid()));
             }
             int readom = randomList.Dequeue();
-            // max is rebound to the range width, so the bounds checks below compare against max
-            // minus min.
-            int range = max = max - min;
+            int range = max - min;
             // Scales the draw into the range; for example min 5, max 10, draw 50000 gives 6 *
             // 50000 / 100000 + 5 = 8.
             int baseRandom = (range + 1) * readom / count + min;

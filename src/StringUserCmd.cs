@@ -56,9 +56,7 @@ namespace MirPlugin
                 var paramArr = new string[valCnt];
                 for (var j = 0; j < valCnt; j++)
                 {
-                    // This key has a dot before the first bracket, while SplitEx writes name[i][j]
-                    // without one, so the keys only meet if the script writes them in this form.
-                    paramArr[j] = UserVarValue.GetString(npc, PlayObject, var: $"{valName}.[{i}][{j}]");
+                    paramArr[j] = UserVarValue.GetString(npc, PlayObject, key: $"{valName}[{i}][{j}]");
                 }
                 lstParams.Add(paramArr);
             }
@@ -123,7 +121,7 @@ namespace MirPlugin
                 var values = new String[varCnt];
                 for (int j = 0; j < varCnt; j++)
                 {
-                    values[j] = UserVarValue.GetString(npc, PlayObject, var: $"{varName}[{i}][{j}]");
+                    values[j] = UserVarValue.GetString(npc, PlayObject, key: $"{varName}[{i}][{j}]");
                 }
 
                 // Missing cells become empty strings so string.Format does not receive nulls; a
@@ -150,7 +148,7 @@ namespace MirPlugin
             var values = new String[valLen];
             for (var i = 0; i < valLen; i++)
             {
-                values[i] = UserVarValue.GetString(npc, PlayObject, var: $"{valNames}[{i}]");
+                values[i] = UserVarValue.GetString(npc, PlayObject, key: $"{valNames}[{i}]");
             }
             // Every element is passed in order, empties included, so placeholder {i} always refers
             // to element i.
@@ -244,14 +242,14 @@ namespace MirPlugin
                     else if (finalLength == 0) finalLength = tmpValues.Length;
                     for (var j = 0; j < tmpValues.Length; j++)
                     {
-                        UserVarValue.SetVal(npc, PlayObject, var: $"{resultVar}[{i}][{j}]", val: tmpValues[j]);
+                        UserVarValue.SetVal(npc, PlayObject, key: $"{resultVar}[{i}][{j}]", value: tmpValues[j]);
                     }
                 }
             }
             // .len and .cnt are written after the cells; cells from an earlier, longer split are
             // not cleared, so readers must stay within .len and .cnt.
-            UserVarValue.SetVal(npc, PlayObject, var: $"{resultVar}.len", val: tmpLength);
-            UserVarValue.SetVal(npc, PlayObject, var: $"{resultVar}.cnt", val: finalLength);
+            UserVarValue.SetVal(npc, PlayObject, key: $"{resultVar}.len", value: tmpLength);
+            UserVarValue.SetVal(npc, PlayObject, key: $"{resultVar}.cnt", value: finalLength);
             return true;
         }
 
@@ -275,11 +273,11 @@ namespace MirPlugin
                 tmpLength = values.Length;
                 for (var i = 0; i < tmpLength; i++)
                 {
-                    UserVarValue.SetVal(npc, PlayObject, var: $"{resultVar}[{i}]", val: values[i]);
+                    UserVarValue.SetVal(npc, PlayObject, key: $"{resultVar}[{i}]", value: values[i]);
                 }
             }
 
-            UserVarValue.SetVal(npc, PlayObject, var: $"{resultVar}.len", val: tmpLength);
+            UserVarValue.SetVal(npc, PlayObject, key: $"{resultVar}.len", value: tmpLength);
             return true;
         }
         //$join<" ","$",Sysmsg[1][*]>
@@ -302,7 +300,7 @@ namespace MirPlugin
             valParams.Add(sParam10);
             // Empty arguments are skipped, so no doubled separators appear; e.g. separator ","
             // with a, empty, b gives "a,b".
-            UserVarValue.SetVal(npc, PlayObject, var: resultVar, val: string.Join(strSplit, valParams.Where(s => !string.IsNullOrEmpty(s)).ToArray()));
+            UserVarValue.SetVal(npc, PlayObject, key: resultVar, value: string.Join(strSplit, valParams.Where(s => !string.IsNullOrEmpty(s)).ToArray()));
             return true;
         }
         #endregion

@@ -58,7 +58,7 @@ namespace MirPlugin.Common
             return GetResourceCache(key, proc.ProcParams);
         }
 
-        public static ResourceCacheItem GetResourceCache(string key,object[] Params)
+        public static ResourceCacheItem GetResourceCache(string key,params object[] Params)
         {
             // Item1 is false when the key is absent, and also when the cache could not be loaded
             // and is still null.

@@ -46,7 +46,7 @@ namespace MirPlugin.Data
             {
                 System.IO.Directory.CreateDirectory(new System.IO.FileInfo(path).DirectoryName);
             }
-            string tmp = MirPlugin.Common.ConfigHelper.Instance.Get(MirPlugin.Common.ConfigConst.sqliteFormat);
+            string tmp = MirPlugin.ConfigHelper.Instance.Get(MirPlugin.ConfigConst.sqliteFormat);
 
             if (!String.IsNullOrEmpty(tmp))
                 path = string.Format(tmp, path);
@@ -63,7 +63,7 @@ namespace MirPlugin.Data
         /// </summary>
         public SqliteData()
         {
-            string sqliteMem = Common.ConfigConst.GetConfig(Common.ConfigConst.sqliteMemoryPath);
+            string sqliteMem = ConfigConst.GetConfig(ConfigConst.sqliteMemoryPath);
             if (String.IsNullOrEmpty(sqliteMem))
             {
                 SqliteDataInit(":memory:");
@@ -82,7 +82,7 @@ namespace MirPlugin.Data
                 {
                     System.IO.Directory.CreateDirectory(new System.IO.FileInfo(path).DirectoryName);
                 }
-                string tmp = MirPlugin.Common.ConfigHelper.Instance.Get(MirPlugin.Common.ConfigConst.sqliteFormat);
+                string tmp = MirPlugin.ConfigHelper.Instance.Get(MirPlugin.ConfigConst.sqliteFormat);
 
                 if (!String.IsNullOrEmpty(tmp))
                     path = string.Format(tmp, path);
@@ -102,7 +102,7 @@ namespace MirPlugin.Data
         /// </summary>
         public string String2UTF8(String str)
         {
-            MirPlugin.Common.LogHelper.SQL("execute sql :" + str);
+            MirPlugin.LogHelper.SQL("execute sql :" + str);
 
             byte[] bytes = SQLEncoding.GetBytes(str);
             return SQLEncoding.GetString(bytes);
@@ -122,13 +122,13 @@ namespace MirPlugin.Data
             }
             catch (Exception ex)
             {
-                MirPlugin.Common.LogHelper.Warn(ex.StackTrace);
+                MirPlugin.LogHelper.Warn(ex.StackTrace);
             }
         }
 
         public override DateTime ConvertDate(IntPtr obj, int index)
         {
-            return Common.ConvertClass.MiniDateTime;
+            return ConvertClass.MiniDateTime;
 
         }
 
@@ -138,12 +138,12 @@ namespace MirPlugin.Data
         /// </summary>
         public override decimal ConvertDecimal(IntPtr obj, int index)
         {
-            return Common.ConvertClass.DecimalWrapper(sqlite3_column_double(obj, index));
+            return ConvertClass.DecimalWrapper(sqlite3_column_double(obj, index));
         }
 
         public override int ConvertInt(IntPtr obj, int index)
         {
-            return Common.ConvertClass.IntegerWrapper(sqlite3_column_int(obj, index));
+            return ConvertClass.IntegerWrapper(sqlite3_column_int(obj, index));
         }
         [DllImport("sqlite3.dll", EntryPoint = "sqlite3_column_int", CallingConvention = CallingConvention.Cdecl)]
         static extern int sqlite3_column_int(IntPtr ppStmt, int index);
@@ -159,7 +159,7 @@ namespace MirPlugin.Data
 
         public override string ConvertString(IntPtr obj, int index)
         {
-            return Common.ConvertClass.StringWrapper(StringFromNativeUtf8(sqlite3_column_text(obj, index)));
+            return ConvertClass.StringWrapper(StringFromNativeUtf8(sqlite3_column_text(obj, index)));
         }
         /// <summary>
         /// Decodes with the ANSI code page, not UTF-8 as ConvertString does. A NULL column gives an
@@ -220,7 +220,7 @@ namespace MirPlugin.Data
         {
             if (Connection == IntPtr.Zero)
             {
-                MirPlugin.Common.LogHelper.Warn("Connection is null");
+                MirPlugin.LogHelper.Warn("Connection is null");
                 return -1000;
             }
             try
@@ -236,7 +236,7 @@ namespace MirPlugin.Data
                 int ret = sqlite3_exec(Connection, connection_string, IntPtr.Zero, IntPtr.Zero, out errorMsg);
                 if (ret != SQLITE_OK)
                 {
-                    MirPlugin.Common.LogHelper.Warn($"执行失败sql:{sql},ret:{ret}");
+                    MirPlugin.LogHelper.Warn($"执行失败sql:{sql},ret:{ret}");
                     return  -1 * ret;
                 }
                 // sqlite3_changes counts only the most recent INSERT, UPDATE or DELETE, so for a
@@ -246,8 +246,8 @@ namespace MirPlugin.Data
             }
             catch (Exception ex)
             {
-                MirPlugin.Common.LogHelper.Warn(ex.Message);
-                MirPlugin.Common.LogHelper.Warn(ex.StackTrace);
+                MirPlugin.LogHelper.Warn(ex.Message);
+                MirPlugin.LogHelper.Warn(ex.StackTrace);
                 return -999;
             }
             finally
@@ -269,7 +269,7 @@ namespace MirPlugin.Data
         {
             if (Connection == IntPtr.Zero)
             {
-                MirPlugin.Common.LogHelper.Warn("Connection is null");
+                MirPlugin.LogHelper.Warn("Connection is null");
                 return new T[] { };
             }
             if (!IsMemory)
@@ -293,15 +293,15 @@ namespace MirPlugin.Data
                 }
                 else
                 {
-                    MirPlugin.Common.LogHelper.Warn($"execute sql error,ret:{ret}");
+                    MirPlugin.LogHelper.Warn($"execute sql error,ret:{ret}");
                     return new T[] { };
                 }
                 return res;
             }
             catch (Exception ex)
             {
-                MirPlugin.Common.LogHelper.Warn(ex.Message);
-                MirPlugin.Common.LogHelper.Warn(ex.StackTrace);
+                MirPlugin.LogHelper.Warn(ex.Message);
+                MirPlugin.LogHelper.Warn(ex.StackTrace);
                 return new T[] { };
             }
             finally
@@ -318,7 +318,7 @@ namespace MirPlugin.Data
         {
             if (Connection == IntPtr.Zero)
             {
-                MirPlugin.Common.LogHelper.Warn("Connection is null");
+                MirPlugin.LogHelper.Warn("Connection is null");
                 return new T[] { };
             }
             if (!IsMemory)
@@ -343,15 +343,15 @@ namespace MirPlugin.Data
                 }
                 else
                 {
-                    MirPlugin.Common.LogHelper.Warn($"execute sql error,ret:{ret}");
+                    MirPlugin.LogHelper.Warn($"execute sql error,ret:{ret}");
                     return new T[] { };
                 }
                 return res;
             }
             catch (Exception ex)
             {
-                MirPlugin.Common.LogHelper.Warn(ex.Message);
-                MirPlugin.Common.LogHelper.Warn(ex.StackTrace);
+                MirPlugin.LogHelper.Warn(ex.Message);
+                MirPlugin.LogHelper.Warn(ex.StackTrace);
                 return new T[] { };
             }
             finally

@@ -1,4 +1,3 @@
-using MirPlugin.Event.Common;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;

@@ -1,6 +1,5 @@
 using MirPlugin.Common;
 using MirPlugin.Data;
-using MirPlugin.Event.Common;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -97,7 +96,7 @@ namespace MirPlugin.UserCmd
                         // three values: source id, name and count.
                         List<string[]> sets = result.Item2.Where(s => !string.IsNullOrEmpty(s.name)).Select(s => new string[] { s.srcIdx.ToString(), s.name, s.count.ToString() }).ToList();
                         // Each item fills three slots under resultParam.
-                        UserCmd.SQLUserCmd.SetArrayValue(sets, 3, resultParam, (s, o) =>
+                        SQLUserCmd.SetArrayValue(sets, 3, resultParam, (s, o) =>
                         {
                             UserVarValue.SetVal(npc, PlayObject, s, o == null ? string.Empty : o.ToString());
                         });

@@ -1,6 +1,5 @@
 using MirPlugin.Data;
 using MirPlugin.Event;
-using MirPlugin.Event.Common;
 using System;
 using System.Collections.Generic;
 
