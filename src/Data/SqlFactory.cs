@@ -38,7 +38,7 @@ namespace MirPlugin.Data
                 {
                     string ppp = getConfig.Get(ConfigConst.baseDir);
                     // A relative path is joined onto the configured base directory.
-                    sqlitePath = ppp + "\\" + sqlitePath;
+                    sqlitePath = Path.Combine(ppp, sqlitePath);
                 }
                 if (!string.IsNullOrEmpty(sqlitePath))
                 {

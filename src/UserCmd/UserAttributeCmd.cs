@@ -32,9 +32,9 @@ namespace MirPlugin.UserCmd
         {
             string userName = UserVarValue.GetVariableString(npc, PlayObject, "USERNAME");
             var type = nParam1;
-            // The lookup is filtered to the requested type, and the result is keyed by type, which
-            // is why ContainsKey is checked below.
-            var  dictionary=UserAttributeCacheFactory.Instance.QueryAttritube(PlayObject,userName, s => s.type == type);
+            // The lookup is filtered to the requested attribute type, and the result is keyed by
+            // attribute type, which is why ContainsKey is checked below.
+            var  dictionary=UserAttributeCacheFactory.Instance.QueryAttritube(PlayObject,userName, s => s.attrType == type);
             //属性变量
             var attrParam = sRawParam2;
             //游戏变量
