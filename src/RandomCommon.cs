@@ -29,7 +29,7 @@ namespace MirPlugin
             int range = max - min;
             // Scales the draw into the range; for example min 5, max 10, draw 50000 gives 6 *
             // 50000 / 100000 + 5 = 8.
-            int baseRandom = (range + 1) * readom / count + min;
+            int baseRandom = (int)((long)(range + 1) * readom / count) + min;
             baseRandom = baseRandom < 0 ? -baseRandom : baseRandom;
             baseRandom = baseRandom > max ? baseRandom % max : baseRandom;
             return baseRandom;
