@@ -43,7 +43,7 @@ namespace MirPlugin.Tests
 
             p.Run("$help sv");
             p.Run("$help g2_no_such_topic");
-            Assert.Equal(new[] { "$sv_set table name key value", "$sv_get table name key keys variable [separator]", "$sv_save table, $sv_clear table" }, p.Messages);
+            Assert.Equal(new[] { "$sv_set table name type key value", "$sv_get table name type key variable [separator]", "$sv_save table, $sv_clear table" }, p.Messages);
 
             var q = new Player();
             Assert.Equal(1, q.Run("$testOnline"));
