@@ -472,6 +472,7 @@ namespace MirPlugin
                 if (resArry.Count > 0)
                 {
                     var jsonVal = JsManage.JsFormat(cacheKey, sIsJson, resArry);
+                    if (LeastCacheFactory.TemplateLFUCache != null) LeastCacheFactory.TemplateLFUCache.Add(cacheKey, jsonVal);
                     UserVarValue.SetVal(npc, PlayObject, sKey, jsonVal);
                 }
 

@@ -78,6 +78,14 @@ namespace MirPlugin.Tests
 
             Assert.Equal(1, p.Run("$s_gets_str g1_val S5"));
             Assert.Equal("{0}", p["S5[0][0]"]);
+
+            // A template's result is kept in the template cache: the same query gives it again.
+            Assert.Equal(1, p.Run("$s_gets_str g1_count S6 function(d){return(d[0][0][0]);}"));
+            var count = p["S6"];
+            Assert.Equal(1, p.Check("$s_execute g1_log,g1tpl"));
+            Assert.Equal(1, p.Run("$s_gets_str g1_count S6 function(d){return(d[0][0][0]);}"));
+            Assert.Equal(count, p["S6"]);
+            Assert.Equal(1, p.Check("$s_execute g1_unlog,g1tpl"));
         }
 
         // Every comparison branch of $s_check_int and $s_check_str, at the range edges.
