@@ -34,7 +34,7 @@ namespace MirPlugin.Common
                 double share = p.Money;
                 if (p.Size > 1)
                 {
-                    var cents = (int)(p.Money * 100);
+                    var cents = (int)System.Math.Round(p.Money * 100);
                     share = System.Math.Min(RandomCommon.Get(1, System.Math.Max(1, cents * 2 / p.Size)), cents - (p.Size - 1)) / 100.0;
                     if (share < 0) share = 0;
                 }

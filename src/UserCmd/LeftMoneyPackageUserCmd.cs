@@ -61,11 +61,11 @@ namespace MirPlugin.UserCmd
                 return false;
             }
             var ret = LeftMoneyFactory.@get(package, humName);
-            UserVarValue.SetVal(npc, PlayObject, string.Format("{0}.money", varName), (int)(ret * 100));
+            UserVarValue.SetVal(npc, PlayObject, string.Format("{0}.money", varName), (int)Math.Round(ret * 100));
             UserVarValue.SetVal(npc, PlayObject, string.Format("{0}.cnt", varName), package.Size);
             LeftMoneyPackage p;
-            // The package is removed after any single claim, whatever its Repeat setting.
-            LeftMoneyFactory.LeftMoneyPackages.TryRemove(packageName, out p);
+            // The package is removed once its last share is claimed.
+            if (package.Size <= 0) LeftMoneyFactory.LeftMoneyPackages.TryRemove(packageName, out p);
             return true;
         }
         //列表

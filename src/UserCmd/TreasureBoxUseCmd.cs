@@ -84,9 +84,9 @@ namespace MirPlugin.UserCmd
             try
             {
                 TreasureBox box = new Common.TreasureBox(items);
-                // countParam is parsed as a decimal and passed to Open, and the first value of the
-                // result is written back to that same variable.
-                Tuple<decimal, IList<TreasureBoxItem>> result = box.Open(ConvertClass.DecimalWrapper(countParam), isBind, probabilityPercentage, luck);
+                // The value of the countParam variable is passed to Open, and the first value of
+                // the result is written back to that same variable.
+                Tuple<decimal, IList<TreasureBoxItem>> result = box.Open(UserVarValue.GetInt(npc, PlayObject, countParam), isBind, probabilityPercentage, luck);
                 if (result != null)
                 {
                     UserVarValue.SetVal(npc, PlayObject, countParam, result.Item1.ToString());
