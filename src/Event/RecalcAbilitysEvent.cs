@@ -59,7 +59,7 @@ namespace MirPlugin.Event
                     {
                         // Only attribute types 0 to 1000 are stat slots. Attack, struck and skill
                         // attributes start at 1001 and are handled in combat.
-                        var npack = UserAttributeCacheFactory.Instance.QueryAttritube(o, u, (s) => s.type >= 0 && s.type < 1001);
+                        var npack = UserAttributeCacheFactory.Instance.QueryAttritube(o, u, (s) => s.attrType >= 0 && s.attrType < 1001);
                         if (npack != null)
                         {
                             var type = typeof(AttributePositionEnum);

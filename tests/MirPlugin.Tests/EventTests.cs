@@ -93,12 +93,13 @@ namespace MirPlugin.Tests
             Wear(p, 5, 4421);
             p.Run("$ut_set 12 5 0 9 0");
             p.Run("$ut_set 0 5 0 99 0");
+            p.Run("$ut_set 12 1500 0 4 0");  // SC +4 in a category above 1000
 
             var calls = Host.Host_PreviousCalls("StopRecalcAbilitys");
             Assert.Equal(1, Host.Host_Recalc(p.Ptr));
             Assert.Equal(calls + 1, Host.Host_PreviousCalls("StopRecalcAbilitys"));
             var first = Record(OutDLL.TBaseObject_WAbility(p.Ptr));
-            Assert.Equal(new[] { 500, 25 + 10 + 12, 30 + 7 + 3, 40 + 6, 20 + 9 + 10 }, new[] { first[0], first[4], first[8], first[10], first[12] });
+            Assert.Equal(new[] { 500, 25 + 10 + 12, 30 + 7 + 3, 40 + 6, 20 + 9 + 10 + 4 }, new[] { first[0], first[4], first[8], first[10], first[12] });
             Assert.Equal(new[] { "g4_@worn_event" }, p.Labels);
             Assert.Equal("14402", p["N0"]);
 
@@ -111,7 +112,7 @@ namespace MirPlugin.Tests
             Wear(p, 0, 0);
             Host.Host_Recalc(p.Ptr);
             var off = Record(OutDLL.TBaseObject_WAbility(p.Ptr));
-            Assert.Equal(new[] { 25, 33, 40, 29 }, new[] { off[4], off[8], off[10], off[12] });
+            Assert.Equal(new[] { 25, 33, 40, 33 }, new[] { off[4], off[8], off[10], off[12] });
             Assert.Equal(2, p.Labels.Length);
         }
 
