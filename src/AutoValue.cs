@@ -59,12 +59,14 @@ namespace MirPlugin
                 int? r = null;
                 var sqlselect = string.Format("select value from {0}  where userName = '{1}' and key='{2}' ", v.Table, v.UserName, v.Key)
                     + (string.IsNullOrEmpty(v.Type) ? "" : " and type='" + v.Type + "'");
+                r = SqlFactory.Instance.Reader<int?>(sqlselect, seg => SqlFactory.Instance.ConvertInt(seg, 0)).FirstOrDefault();
                 if (!r.HasValue)
                 {
-                    sqlselect = string.Format("replace into {0} (userName,key,value{1}) values('{2}','{3}',0{4});", v.Table, string.IsNullOrEmpty(v.Type) ? "" : ",type", v.UserName, v.Key, (string.IsNullOrEmpty(v.Type) ? "" : ",'" + v.Type) + "'");
+                    sqlselect = string.Format("replace into {0} (userName,key,value{1}) values('{2}','{3}',0{4});", v.Table, string.IsNullOrEmpty(v.Type) ? "" : ",type", v.UserName, v.Key, (string.IsNullOrEmpty(v.Type) ? "" : ",'" + v.Type + "'"));
+                    SqlFactory.Execute(sqlselect);
                 }
 
-                r = 0;
+                t = r ?? 0;
             }
             return t;
         }
@@ -142,6 +144,7 @@ namespace MirPlugin
                 {
                     var sqlupdate = string.Format("update {0} set value = {1} where userName = '{2}' and key='{3}' ", v.Table, v.Value, v.UserName, v.Key)
                             + (string.IsNullOrEmpty(v.Type) ? "" : " and type='" + v.Type + "'");
+                    SqlFactory.Execute(sqlupdate);
                 }
                 if (SendLabel != null && send && !string.IsNullOrEmpty(v.Type))
                 {

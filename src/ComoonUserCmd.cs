@@ -252,10 +252,10 @@ namespace MirPlugin
                     {
                         tmp = s.SetOffset(tmp, 100);
                     });
-                    // The draw spans up to the largest max, so the weights do not need to add up
+                    // The draw spans [0, largest max), so the weights do not need to add up
                     // to any fixed total. Rows that scale to an empty range, such as a probability
                     // below 0.01, can never be hit.
-                    var value = RandomCommon.Get(0, randoms.Any() ? randoms.Max(s => s.max) : 0);
+                    var value = RandomCommon.Get(0, randoms.Any() ? randoms.Max(s => s.max) - 1 : 0);
                     LogHelper.Debug($"rand value :{value}");
                     // The upper bound is exclusive, so a value equal to a range's max falls to the
                     // next entry. If nothing matches, this pass adds no result but still uses up
@@ -310,7 +310,7 @@ namespace MirPlugin
             {
                 tmp = s.SetOffset(tmp, 100);
             });
-            var value = RandomCommon.Get(0, kvs.Any() ? kvs.Max(s => s.max) : 0);
+            var value = RandomCommon.Get(0, kvs.Any() ? kvs.Max(s => s.max) - 1 : 0);
             var item = kvs.Where(s => s.min <= value && s.max > value).FirstOrDefault();
             // If no range matches, including when the list is empty, the result is -1, the same as
             // the id of the remainder entry.
@@ -405,11 +405,10 @@ namespace MirPlugin
             {
                 if (!string.IsNullOrEmpty(k))
                 {
-                    // The loop variable is read back before each jump. If the label sets it to
-                    // count or higher, the loop stops early. When no variable is named, the label
-                    // simply runs count times.
-                    var tmm = UserVarValue.GetInt(npc, PlayObject, k);
-                    if (tmm >= count)
+                    // The loop variable is read back from the second jump on. If the label sets
+                    // it to count or higher, the loop stops early. When no variable is named, the
+                    // label simply runs count times.
+                    if (i > 0 && UserVarValue.GetInt(npc, PlayObject, k) >= count)
                     {
                         break;
                     }

@@ -3,6 +3,7 @@ using MirPlugin.Data;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Linq;
 using System.Web.Script.Serialization;
 
 namespace MirPlugin.UserCmd
@@ -38,9 +39,8 @@ namespace MirPlugin.UserCmd
         public static bool Set(IntPtr npc, IntPtr PlayObject, IntPtr BaseObject, int nCmdCode, string sRawParam1, string sRawParam2, string sRawParam3, string sRawParam4, string sRawParam5, string sRawParam6, string sRawParam7, string sRawParam8, string sRawParam9, string sRawParam10, string sParam1, int nParam1, string sParam2, int nParam2, string sParam3, int nParam3, string sParam4, int nParam4, string sParam5, int nParam5, string sParam6, int nParam6, string sParam7, int nParam7, string sParam8, int nParam8, string sParam9, int nParam9, string sParam10, int nParam10)
         {
             var humName = UserVarValue.GetVariableString(npc, PlayObject, "USERNAME");
-            // nParam2 is divided by 100 with integer division, so the amount keeps whole units
-            // only. For example, 150 becomes 1.
-            return LeftMoneyFactory.Set(humName, nParam1, nParam2 / 100, ConvertClass.BooleanWrapper(nParam3));
+            // nParam2 is in hundredths, as $lp_get pays out. For example, 150 becomes 1.5.
+            return LeftMoneyFactory.Set(humName, nParam1, nParam2 / 100.0, ConvertClass.BooleanWrapper(nParam3));
         }
 
         //领取红包
@@ -71,6 +71,9 @@ namespace MirPlugin.UserCmd
         //列表
         public static bool List(IntPtr npc, IntPtr PlayObject, IntPtr BaseObject, int nCmdCode, string sRawParam1, string sRawParam2, string sRawParam3, string sRawParam4, string sRawParam5, string sRawParam6, string sRawParam7, string sRawParam8, string sRawParam9, string sRawParam10, string sParam1, int nParam1, string sParam2, int nParam2, string sParam3, int nParam3, string sParam4, int nParam4, string sParam5, int nParam5, string sParam6, int nParam6, string sParam7, int nParam7, string sParam8, int nParam8, string sParam9, int nParam9, string sParam10, int nParam10)
         {
+            // One row a packet: creator's name, shares left, money left in hundredths.
+            var sets = LeftMoneyFactory.LeftMoneyPackages.Select(s => new string[] { s.Key, s.Value.Size.ToString(), ((int)Math.Round(s.Value.Money * 100)).ToString() }).ToList();
+            SQLUserCmd.SetArrayValue(sets, 3, sRawParam1, (s, o) => UserVarValue.SetVal(npc, PlayObject, s, o == null ? string.Empty : o.ToString()));
             return true;
         }
     }

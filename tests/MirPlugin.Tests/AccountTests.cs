@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Threading;
 using MirPlugin.Common;
+using MirPlugin.Data;
 using Xunit;
 
 namespace MirPlugin.Tests
@@ -42,6 +43,15 @@ namespace MirPlugin.Tests
             Assert.Equal(new[] { "@g3_global_changed" }, q.Labels);
             Assert.Equal("7", q["N8"]);
             Assert.Equal(3, p.Labels.Length);
+            Assert.Equal("7", SqlFactory.QuerySQLString("select value from sv&ampvalues where userName='global' and key='g3&ampgv' and type='g3&ampgt'", false));
+
+            // a table value starts from its row and each change is written back
+            var b = new Player("g3auto");
+            b.Run("$at_tvar g3gold g3_gold_sum");
+            b.Run("$at_vvar g3g g3gold sv_values");
+            b.Run("$at_set g3g 1 + 1");
+            Assert.Equal("41", b["N$ResultSum"]);
+            Assert.Equal("41", SqlFactory.QuerySQLString("select value from sv&ampvalues where userName='g3auto' and key='g3g'", false));
         }
 
         [Fact]
@@ -223,7 +233,6 @@ namespace MirPlugin.Tests
             Assert.Equal(1, c.Check("$lp_set 2 300 0"));
             Assert.Equal(1, c.Check("$lp_check"));
             Assert.Equal(0, others[0].Check("$lp_check"));
-            Assert.Equal(1, c.Run("$lp_list"));
 
             Assert.Equal(1, others[0].Check($"$lp_get {c.Name} N1"));
             Assert.Equal("1", others[0]["N1.cnt"]);
@@ -244,8 +253,18 @@ namespace MirPlugin.Tests
             Assert.Equal("29", others[2]["N2.money"]);
 
             Assert.Equal(0, c.Check("$lp_set 0 300 0"));
-            Assert.Equal(0, c.Check("$lp_set 2 50 0"));    // less than one unit
             Assert.Equal(0, c.Check("$lp_check"));
+
+            // amounts keep their hundredths; $lp_list gives creator, shares left and money left
+            Assert.Equal(1, c.Check("$lp_set 1 250 0"));
+            Assert.Equal(1, c.Run("$lp_list SL"));
+            var row = Enumerable.Range(0, int.Parse(c["SL.len"])).First(i => c[$"SL[{i}][0]"] == c.Name);
+            Assert.Equal(new[] { "1", "250", "3" }, new[] { c[$"SL[{row}][1]"], c[$"SL[{row}][2]"], c["SL.cnt"] });
+            others[0].Check($"$lp_get {c.Name} N3");
+            Assert.Equal("250", others[0]["N3.money"]);
+            LeftMoneyFactory.LeftMoneyPackages.Clear();
+            c.Run("$lp_list SL");
+            Assert.Equal("0", c["SL.len"]);
         }
 
         [Fact]

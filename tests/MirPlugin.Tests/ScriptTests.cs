@@ -30,15 +30,14 @@ namespace MirPlugin.Tests
             Assert.Equal(1, p.Check("$regex g2abc12 ^g2[a-z]+\\d+$"));
             Assert.Equal(0, p.Check("$regex abc ^\\d+$"));
 
-            // $each jumps count times, numbering the loop variable; a variable already at count stops it.
+            // $each jumps count times, numbering the loop variable; a value left from an earlier loop does not stop it.
             p.Run("$each @g2_loop 3 N1");
-            p["N2"] = "3";
-            p.Run("$each @g2_stop 3 N2");
+            p.Run("$each @g2_again 2 N1");
             // $eachSQL jumps once a row, the row's columns in the array variable.
             p.Run("$eachSQL @g2_row g2_each SE");
             p.Run("$eachSQL @g2_none g2_no_such_key SF");
-            Assert.Equal(new[] { "@g2_loop", "@g2_loop", "@g2_loop", "@g2_row", "@g2_row" }, p.Labels);
-            Assert.Equal("2", p["N1"]);
+            Assert.Equal(new[] { "@g2_loop", "@g2_loop", "@g2_loop", "@g2_again", "@g2_again", "@g2_row", "@g2_row" }, p.Labels);
+            Assert.Equal("1", p["N1"]);
             Assert.Equal(new[] { "y", "2", "2" }, new[] { p["SE[0]"], p["SE[1]"], p["SE.cnt"] });
 
             p.Run("$help sv");
@@ -76,10 +75,17 @@ namespace MirPlugin.Tests
                 Draws(50000);
                 p.Run("$randomRang 0,30,0,70 N3");
                 Assert.Equal("3", p["N3"]);
+                // The last draw of the pool still falls in a range.
+                Draws(99999);
+                p.Run("$randomRang 0.01,0.01 N4");
+                Assert.Contains(p["N4"], new[] { "0", "1" });
                 // Rows (id, weight, value): the middle goes to weight 3, then only id 1 is left.
                 Draws(50000, 0);
                 Assert.Equal(1, p.Run("$randomSQL g2_rand SR 2"));
                 Assert.Equal(new[] { "2", "2", "b", "1", "a" }, new[] { p["SR.len"], p["SR[0][0]"], p["SR[0][1]"], p["SR[1][0]"], p["SR[1][1]"] });
+                Draws(99999);
+                p.Run("$randomSQL g2_rand SS 1");
+                Assert.Equal("1", p["SS.len"]);
                 // A resource with fewer than 3 columns gives an empty array and a message.
                 p.Run("$randomSQL g2_rand_short SQ 1");
                 Assert.Equal("0", p["SQ.len"]);

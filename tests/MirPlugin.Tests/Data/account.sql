@@ -27,3 +27,6 @@ INSERT INTO stditems (idx, name) VALUES (30003, 'g3_stone');
 INSERT INTO treasureBox (idx, type, srcIdx, count, probability, luck, fail, sort) VALUES (3001, 1, 30001, 1, 100, 0, 0, 1);
 INSERT INTO treasureBox (idx, type, srcIdx, count, probability, luck, fail, sort) VALUES (3001, 2, 30002, 2, 0, 1, 0, 1);
 INSERT INTO treasureBox (idx, type, srcIdx, count, probability, luck, fail, sort) VALUES (3001, 2, 30003, 3, 0, 0, 2, 2);
+
+-- Auto value g3g of player g3auto, kept in sv_values
+INSERT INTO sv_values (userName, type, key, value) VALUES ('g3auto', 'g3gold', 'g3g', '40');
