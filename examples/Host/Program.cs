@@ -1,6 +1,6 @@
 // Example host: does the game server's part for MirPlugin against the host stand-in
 // (stubs/M2Server, libM2Server.exe.so), not the server itself. Reads events from standard input:
-//   player NAME [RACE] [IP] | run LINE | runc LINE | var NAME | login | recalc
+//   player NAME [RACE] [IP] | run LINE | runc LINE | var NAME | login | ghost | recalc
 //   attack TARGETNAME DAMAGE [MAGICID] | menu CAPTION
 using System;
 using System.Collections.Generic;
@@ -16,6 +16,7 @@ static class Program
     [DllImport("M2Server.exe")] static extern string Host_Messages(IntPtr play);
     [DllImport("M2Server.exe")] static extern void Host_ClearLogs(IntPtr play);
     [DllImport("M2Server.exe")] static extern int Host_Login(IntPtr play);
+    [DllImport("M2Server.exe")] static extern int Host_Ghost(IntPtr play);
     [DllImport("M2Server.exe")] static extern int Host_Recalc(IntPtr play);
     [DllImport("M2Server.exe")] static extern int Host_Attack(IntPtr attacker, IntPtr target, int magicId, int damage, int magic);
     [DllImport("M2Server.exe")] static extern int Host_ClickMenu(string caption);
@@ -62,6 +63,9 @@ static class Program
                     break;
                 case "login":
                     Console.WriteLine("login: " + Host_Login(current));
+                    break;
+                case "ghost":
+                    Console.WriteLine("ghost: " + Host_Ghost(current));
                     break;
                 case "recalc":
                     Console.WriteLine("recalc: " + Host_Recalc(current));

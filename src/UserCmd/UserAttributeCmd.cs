@@ -81,9 +81,6 @@ namespace MirPlugin.UserCmd
             return true;
         }
 
-        /// <summary>
-        /// Always returns true without doing anything.
-        /// </summary>
         public static bool Async(IntPtr npc, IntPtr PlayObject, IntPtr BaseObject, int nCmdCode,
             string sRawParam1, string sRawParam2, string sRawParam3, string sRawParam4, string sRawParam5,
             string sRawParam6, string sRawParam7, string sRawParam8, string sRawParam9, string sRawParam10,
@@ -91,6 +88,7 @@ namespace MirPlugin.UserCmd
             string sParam5, int nParam5, string sParam6, int nParam6, string sParam7, int nParam7, string sParam8, int nParam8,
             string sParam9, int nParam9, string sParam10, int nParam10)
         {
+            OutDLL.TBaseObject_RecalcAbilitys(PlayObject);
             return true;
         }
     }

@@ -13,7 +13,8 @@
  *
  * Players: each player has two ability records of 64 ints (256 bytes, zeroed):
  * TBaseObject_Ability -> the base record, TBaseObject_WAbility -> the working record.
- * Host_Recalc copies base to working, then calls the StopRecalcAbilitys hook.
+ * Host_Recalc (and TBaseObject_RecalcAbilitys, the host's own) copies base to working, then
+ * calls the StopRecalcAbilitys hook.
  *
  * Worn item block (TSmartObject_UseItems): 13 slots x 64 bytes, zeroed. Layout of a slot,
  * as the plug-in's config (sp_*) describes it:
@@ -432,6 +433,8 @@ int Host_Recalc(void *play)
     if (play) memcpy(((Player *)play)->wability, ((Player *)play)->ability, sizeof ((Player *)play)->ability);
     return hook_recalc ? hook_recalc(play) : 1;
 }
+
+void TBaseObject_RecalcAbilitys(void *base) { Host_Recalc(base); }
 
 int Host_Attack(void *attacker, void *target, int magicId, int damage, int magic)
 {

@@ -40,7 +40,10 @@ namespace MirPlugin.Tests
             Assert.Equal(1, p.Run("$ut_get 1004 N1 N2"));
             Assert.Equal("20", p["N1"]);
             Assert.Equal("30", p["N2"]);
+            // $ut_async has the host recalculate now: AC +50 reaches the working record.
+            Assert.Equal(1, p.Run("$ut_set 4 1 0 50 0"));
             Assert.Equal(1, p.Run("$ut_async"));
+            Assert.Equal(50, Record(OutDLL.TBaseObject_WAbility(p.Ptr))[4]);
 
             // Nothing set for the type: both variables get 0.
             Assert.Equal(1, p.Run("$ut_get 1005 N1 N2"));
