@@ -137,7 +137,7 @@ namespace MirPlugin
                         v.Value = (int)((decimal)v.Value * value);
                         break;
                     case "%":
-                        v.Value = (int)((decimal)v.Value / value);
+                        v.Value = (int)((decimal)v.Value % value);
                         break;
                 }
                 if (!string.IsNullOrEmpty(v.Table))

@@ -131,8 +131,9 @@ namespace MirPlugin
                 try
                 {
                     // The cast truncates toward zero. For example, 90 seconds asked in "mm" is 1.5
-                    // minutes and stores 1, and -1.5 stores -1.
-                    UserVarValue.SetVal(npc, PlayObject, sVal, (int)ts);
+                    // minutes and stores 1, and -1.5 stores -1. A result beyond the int range throws,
+                    // and the catch below clears the variable.
+                    UserVarValue.SetVal(npc, PlayObject, sVal, checked((int)ts));
                 }
                 catch (Exception)
                 {

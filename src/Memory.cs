@@ -299,21 +299,29 @@ namespace MirPlugin
                 openFileDialog.Multiselect = false;
                 if (openFileDialog.ShowDialog() == DialogResult.OK)
                 {
-                    var xe = XElement.Load(openFileDialog.FileName);
-                     // Items are sorted by offset so the rows follow memory order.
-                     items = xe.Elements("item").Select(s =>
-                     {
-                         return new MemoryFormItem(s, ConvertInt,GetLength);
-                     }).OrderBy(s=>s.offset).ToList();
-                    // The file must contain a base element. If its offset attribute is missing,
-                    // ConvertInt turns the null into 0.
-                    int bo = ConvertInt(xe.Element("base").Attribute("offset")?.Value);
-                    Action action2 = delegate ()
+                    // A file that cannot be read is logged; the list stays as it was.
+                    try
                     {
-                        txt_bo.Text = bo.ToString();
-                    };
-                    txt_bo.Invoke(action2);
-                    UpdateList();
+                        var xe = XElement.Load(openFileDialog.FileName);
+                         // Items are sorted by offset so the rows follow memory order.
+                         items = xe.Elements("item").Select(s =>
+                         {
+                             return new MemoryFormItem(s, ConvertInt,GetLength);
+                         }).OrderBy(s=>s.offset).ToList();
+                        // The export writes no base element. A missing base element or offset
+                        // attribute reaches ConvertInt as null, which gives 0.
+                        int bo = ConvertInt(xe.Element("base")?.Attribute("offset")?.Value);
+                        Action action2 = delegate ()
+                        {
+                            txt_bo.Text = bo.ToString();
+                        };
+                        txt_bo.Invoke(action2);
+                        UpdateList();
+                    }
+                    catch (Exception ex)
+                    {
+                        LogHelper.Warn("import memory items, ex:" + ex.Message);
+                    }
                 }
             };
             Thread startThread = new Thread(new ThreadStart(action));
@@ -333,9 +341,8 @@ namespace MirPlugin
         {
             //添加项目
             MemoryFormItem item = new MemoryFormItem();
-            // The length comes from the text box, not from GetLength, so whatever the user typed
-            // there is stored.
-            item.length = ConvertInt(txt_len.Text);
+            // The length comes from GetLength: the type's size, or for a string the typed length.
+            item.length = GetLength(cb_type.SelectedItem.ToString(), txt_len.Text);
             item.offset = ConvertInt(txt_io.Text);
             item.name = txt_name.Text;
             if (item.length.ToString() != txt_len.Text)
@@ -583,7 +590,7 @@ namespace MirPlugin
                 }
                 else if (type == "long")
                 {
-                    Marshal.WriteInt64(intPtr, (long)ConvertInt(textBox1.Text));
+                    Marshal.WriteInt64(intPtr, ConvertDouble(textBox1.Text));
                     changeItem.SubItems[5].Text = textBox1.Text;
                 }
                 else if(type == "string")

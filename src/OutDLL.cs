@@ -327,11 +327,7 @@ namespace MirPlugin
         [DllImport("M2Server.exe")]
         public static extern IntPtr TSmartObject_boFlameRing(IntPtr baseObject);
 
-        /// <summary>
-        /// This binds to the host's TBaseObject_nHitSpeed entry point under another name, so it
-        /// returns the same pointer as TBaseObject_nHitSpeed.
-        /// </summary>
-        [DllImport("M2Server.exe", EntryPoint = "TBaseObject_nHitSpeed")]
+        [DllImport("M2Server.exe")]
         public static extern IntPtr TSmartObject_boRecoveryRing(IntPtr baseObject);
 
         [DllImport("M2Server.exe")]
@@ -462,18 +458,20 @@ namespace MirPlugin
         public string GetBIOSSerialNumber() {
             try {
                 //创建ManagementObjectSearcher类的一个实例并指定一个查询
-                ManagementObjectSearcher mos = new ManagementObjectSearcher("Select * From Win32_BIOS");
-                // Returns the serial of the last BIOS object found, or an empty string when there
-                // is none or the query fails.
-                string serial = "";
-                //获取或设置用于执行查询的ManagementObject集合
-                foreach (ManagementObject mo in mos.Get()) {
-                    // A missing SerialNumber property makes ToString throw, and the catch turns
-                    // that into an empty result.
-                    serial = mo["SerialNumber"].ToString().Trim();
-                }
+                using (ManagementObjectSearcher mos = new ManagementObjectSearcher("Select * From Win32_BIOS"))
+                using (ManagementObjectCollection moc = mos.Get()) {
+                    // Returns the serial of the last BIOS object found, or an empty string when
+                    // there is none or the query fails.
+                    string serial = "";
+                    //获取或设置用于执行查询的ManagementObject集合
+                    foreach (ManagementObject mo in moc) {
+                        // A missing SerialNumber property makes ToString throw, and the catch
+                        // turns that into an empty result.
+                        serial = mo["SerialNumber"].ToString().Trim();
+                    }
 
-                return serial;
+                    return serial;
+                }
             } catch {
                 return "";
             }

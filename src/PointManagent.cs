@@ -1,6 +1,7 @@
 using MirPlugin.Data;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 
 namespace MirPlugin
@@ -140,11 +141,6 @@ namespace MirPlugin
         /// <returns></returns>
         public Tuple<bool, PointType> Insert(string userName, string serviceName, int point)
         {
-            //检查关键词
-            if (HasDangerousContents(userName))
-            {
-                return new Tuple<bool, PointType>(false, null);
-            }
             bool result = true;
             var service = ServiceMap.ContainsKey(serviceName) ? ServiceMap[serviceName] : null;
             if (service == null)
@@ -154,8 +150,14 @@ namespace MirPlugin
             // Replaces the caller's name with the system account for system types, so the balance
             // read and all writes below use that name.
             userName = GetUserName(userName, service);
+            //检查关键词
+            if (HasDangerousContents(userName))
+            {
+                return new Tuple<bool, PointType>(false, null);
+            }
             //计算应该赠送的积分
-            decimal balance = GetBalance(userName, service.Type);
+            // A service whose type is not loaded has no Account row to read, so it starts from 0.
+            decimal balance = service.Type == null ? 0 : GetBalance(userName, service.Type);
             // The multiplier scales the raw points; for example a Calculation of 1.5 and a point
             // of 10 gives a bonus of 15.
             decimal bonus = service.Calculation * point;
@@ -167,13 +169,13 @@ namespace MirPlugin
                 //加入日志表
                 Log(service.ID, service.TypeID, userName, bonus);
 
-                // The bonus is formatted into SQL with the current culture's decimal separator.
+                // The bonus is formatted into SQL with the invariant culture's decimal point.
                 string sql = string.Empty;
                 //是否需要添加明细
                 if (service.Type == null || service.Type.isSavePointAudit != 0)
                 {
                     //加入积分流水表
-                    sql = string.Format("INSERT INTO PointAudit(ServiceID,TypeID ,AccountID ,Balance ,CreatedOn) VALUES({0},{1},'{2}',{3},'{4}')",
+                    sql = string.Format(CultureInfo.InvariantCulture, "INSERT INTO PointAudit(ServiceID,TypeID ,AccountID ,Balance ,CreatedOn) VALUES({0},{1},'{2}',{3},'{4}')",
                    service.ID, service.TypeID, EscapeSql(userName), bonus, DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"));
                     // Execute counts success only when at least one row changed.
                     result = SqlFactory.Execute(sql);
@@ -186,8 +188,8 @@ namespace MirPlugin
                 if (result)
                 {
                     // Account is updated only, never inserted, so a user without an InitAccount
-                    // row gains nothing here.
-                    UpdateBalance(userName, service, balance);
+                    // row gains nothing here and the insert fails.
+                    result = UpdateBalance(userName, service, balance);
                 }
             }
             else
@@ -212,7 +214,7 @@ namespace MirPlugin
         {
             // Writes every attempted credit that passes the balance check, whether or not
             // PointAudit is kept for the type.
-            string sql = string.Format("INSERT INTO PointAuditLog(ServiceID,TypeID ,AccountID ,Balance ,CreatedOn) VALUES({0},{1},'{2}',{3},'{4}')",
+            string sql = string.Format(CultureInfo.InvariantCulture, "INSERT INTO PointAuditLog(ServiceID,TypeID ,AccountID ,Balance ,CreatedOn) VALUES({0},{1},'{2}',{3},'{4}')",
                     serviceID, typeID, EscapeSql(userName), point, DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"));
             return SqlFactory.Execute(sql);
         }
@@ -250,7 +252,7 @@ namespace MirPlugin
         /// <param name="userName">用户名</param>
         /// <param name="pt">服务类型</param>
         /// <returns></returns>
-        public int GetBalance(string userName, PointType pt)
+        public decimal GetBalance(string userName, PointType pt)
         {
             if (pt == null)
             {
@@ -262,11 +264,11 @@ namespace MirPlugin
             {
                 return 0;
             }
-            // Reads the stored Balance as an int; a missing Account row gives zero.
+            // Reads the stored Balance with its fraction; a missing Account row gives zero.
             string sql = string.Format("select Balance FROM Account pa WHERE AccountID = '{0}' and TypeID = {1} GROUP BY pa.AccountID", EscapeSql(userName), pt.ID);
-            int result = SqlFactory.Instance.Reader<int>(sql, (seg) =>
+            decimal result = SqlFactory.Instance.Reader<decimal>(sql, (seg) =>
             {
-                return SqlFactory.Instance.ConvertInt(seg, 0);
+                return SqlFactory.Instance.ConvertDecimal(seg, 0);
             }).FirstOrDefault();
             return result;
         }
@@ -292,7 +294,7 @@ namespace MirPlugin
             }
             // Overwrites Balance with an absolute value rather than adding to it, so callers must
             // pass the full new total.
-            string updateSql = string.Format(@"UPDATE  Account
+            string updateSql = string.Format(CultureInfo.InvariantCulture, @"UPDATE  Account
                         SET     Balance = {0} ,
                                 UpdateOn = datetime('now', 'localtime')
                         WHERE   AccountID = '{1}'
@@ -316,16 +318,16 @@ namespace MirPlugin
                     return false;
                 }
                 string safeName = EscapeSql(userName);
-                // The subquery yields NULL when the user has no audit rows, which sets Balance to
-                // NULL.
+                // The subquery yields NULL when the user has no audit rows; ifnull then sets Balance
+                // to 0.
                 string updateSql = string.Format(@"UPDATE  Account
-                        SET     Balance = ( SELECT  SUM(Balance) sumPoint
+                        SET     Balance = ifnull(( SELECT  SUM(Balance) sumPoint
                                             FROM    PointAudit
                                             WHERE   AccountID = '{0}'
                                                     AND TypeID = {1}
                                             GROUP BY AccountID ,
                                                     TypeID
-                                          ) ,
+                                          ), 0) ,
                                 UpdateOn = datetime('now', 'localtime')
                         WHERE   AccountID = '{2}'
                                 AND TypeID = {3}", safeName, pt.ID, safeName, pt.ID);

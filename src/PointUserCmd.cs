@@ -102,7 +102,7 @@ namespace MirPlugin
             {
                 // The balance is read for the character name, not for a login account (see
                 // GetAccountID).
-                int point = PointManagent.Instance.GetBalance(GetAccountID(npc, PlayObject),
+                int point = (int)PointManagent.Instance.GetBalance(GetAccountID(npc, PlayObject),
                      PointManagent.Instance.GetServiceTypeByName(sParam1));
                 // Optional: if a fourth raw parameter is given, the balance is also stored in that
                 // script variable before the comparison, so it is set even when the condition is
@@ -154,7 +154,7 @@ namespace MirPlugin
         {
             try
             {
-                int point = PointManagent.Instance.GetBalance(GetAccountID(npc, PlayObject),
+                int point = (int)PointManagent.Instance.GetBalance(GetAccountID(npc, PlayObject),
                      PointManagent.Instance.GetServiceTypeByName(sParam1));
                 // The second raw parameter names the target variable and is not checked here. An
                 // empty or bad name surfaces only as a logged exception.

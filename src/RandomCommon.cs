@@ -53,8 +53,8 @@ namespace MirPlugin
             double[] result = new double[count];
             for (int i = 0; i < count; ++i)
             {
-                // For count 1 the divisor is zero.
-                result[i] = Math.Round(max * Math.Pow(1.0 * i / (count - 1), offset) + min, 2);
+                // A single point stands at the start of the curve.
+                result[i] = Math.Round(max * Math.Pow(1.0 * i / Math.Max(count - 1, 1), offset) + min, 2);
             }
             return result;
         }

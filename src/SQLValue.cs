@@ -40,6 +40,8 @@ namespace MirPlugin
     }
     /// <summary>
     /// Process-wide cache of value tables, loaded lazily per table and written back by SaveValue.
+    /// Reads, writes and saves of the cached rows take the lock on SQLValues, so a value set while
+    /// a save runs lands either in that save or in the cache that follows it.
     /// </summary>
     public class SQLValue
     {
@@ -101,47 +103,50 @@ namespace MirPlugin
         /// </summary>
         public IEnumerable<string> GetValue(string tableName, string userName, string type, IEnumerable<string> keys)
         {
-            // keys is enumerated several times, so it should be a stable collection.
-            string[] ret = new string[keys.Count()];
-            for (int i = 0; i < ret.Length; i++)
+            lock (SQLValues)
             {
-                ret[i] = string.Empty;
-            }
-            var tab = GetTableSQLValue(tableName);
-            if (tab != null)
-            {
-                var curs =
-                    tab
-                    .Where(s => s.UserName == userName)
-                    .Where(s => s.Type == type)
-                    .Where(s => keys.Contains(s.Key))
-                    ;
-                if (curs != null)
+                // keys is enumerated several times, so it should be a stable collection.
+                string[] ret = new string[keys.Count()];
+                for (int i = 0; i < ret.Length; i++)
                 {
-                    int index = 0;
-                    foreach (var key in keys)
+                    ret[i] = string.Empty;
+                }
+                var tab = GetTableSQLValue(tableName);
+                if (tab != null)
+                {
+                    var curs =
+                        tab
+                        .Where(s => s.UserName == userName)
+                        .Where(s => s.Type == type)
+                        .Where(s => keys.Contains(s.Key))
+                        ;
+                    if (curs != null)
                     {
-                        string value = curs.Where(s => s.Key == key).Select(s => s.Value).FirstOrDefault();
-                        if (value != null)
+                        int index = 0;
+                        foreach (var key in keys)
                         {
-                            ret[index] = value;
-                        }
-                        else
-                        {
-                            tab.Add(new SQLValueItem()
+                            string value = curs.Where(s => s.Key == key).Select(s => s.Value).FirstOrDefault();
+                            if (value != null)
                             {
-                                TabelName = tableName,
-                                UserName = userName,
-                                Type = type,
-                                Key = key,
-                                Value = string.Empty
-                            });
+                                ret[index] = value;
+                            }
+                            else
+                            {
+                                tab.Add(new SQLValueItem()
+                                {
+                                    TabelName = tableName,
+                                    UserName = userName,
+                                    Type = type,
+                                    Key = key,
+                                    Value = string.Empty
+                                });
+                            }
+                            index++;
                         }
-                        index++;
                     }
                 }
+                return ret;
             }
-            return ret;
         }
 
         /// <summary>
@@ -150,50 +155,56 @@ namespace MirPlugin
         /// </summary>
         public string GetValue(string tableName, string userName, string type, string key)
         {
-            var tab = GetTableSQLValue(tableName);
-            if (tab != null)
+            lock (SQLValues)
             {
-                var cur =
-                    tab
-                    .Where(s => s.UserName == userName)
-                    .Where(s => s.Type == type)
-                    .Where(s => s.Key == key).FirstOrDefault();
-                if (cur != null)
+                var tab = GetTableSQLValue(tableName);
+                if (tab != null)
                 {
-                    return cur.Value;
+                    var cur =
+                        tab
+                        .Where(s => s.UserName == userName)
+                        .Where(s => s.Type == type)
+                        .Where(s => s.Key == key).FirstOrDefault();
+                    if (cur != null)
+                    {
+                        return cur.Value;
+                    }
+                    tab.Add(new SQLValueItem()
+                    {
+                        TabelName = tableName,
+                        UserName = userName,
+                        Type = type,
+                        Key = key,
+                        Value = string.Empty
+                    });
+                    return string.Empty;
                 }
-                tab.Add(new SQLValueItem()
-                {
-                    TabelName = tableName,
-                    UserName = userName,
-                    Type = type,
-                    Key = key,
-                    Value = string.Empty
-                });
                 return string.Empty;
             }
-            return string.Empty;
         }
         /// <summary>
         /// Sums every value of this user and type as integers, using IntegerWrapper for each value.
         /// </summary>
         public int GetValueSum(string tableName, string userName, string type)
         {
-            var tab = GetTableSQLValue(tableName);
-            if (tab != null)
+            lock (SQLValues)
             {
-                var cur =
-                    tab
-                    .Where(s => s.UserName == userName)
-                    .Where(s => s.Type == type);
-                if (cur != null)
+                var tab = GetTableSQLValue(tableName);
+                if (tab != null)
                 {
-                    return cur.Sum(s => Data.ConvertClass.IntegerWrapper(s.Value));
-                }
+                    var cur =
+                        tab
+                        .Where(s => s.UserName == userName)
+                        .Where(s => s.Type == type);
+                    if (cur != null)
+                    {
+                        return cur.Sum(s => Data.ConvertClass.IntegerWrapper(s.Value));
+                    }
 
+                    return 0;
+                }
                 return 0;
             }
-            return 0;
         }
         /// <summary>
         /// Updates the cached row or appends a new one; nothing reaches the database until
@@ -201,29 +212,31 @@ namespace MirPlugin
         /// </summary>
         public void SetValue(string tableName, string userName, string type, string key, string value)
         {
-
-            var tab = GetTableSQLValue(tableName);
-            if (tab != null)
+            lock (SQLValues)
             {
-                var cur =
-                    tab
-                    .Where(s => s.UserName == userName)
-                    .Where(s => s.Type == type)
-                    .Where(s => s.Key == key).FirstOrDefault();
-                if (cur != null)
+                var tab = GetTableSQLValue(tableName);
+                if (tab != null)
                 {
-                    cur.Value = value;
-                }
-                else
-                {
-                    tab.Add(new SQLValueItem()
+                    var cur =
+                        tab
+                        .Where(s => s.UserName == userName)
+                        .Where(s => s.Type == type)
+                        .Where(s => s.Key == key).FirstOrDefault();
+                    if (cur != null)
                     {
-                        TabelName = tableName,
-                        UserName = userName,
-                        Type = type,
-                        Value = value,
-                        Key = key
-                    });
+                        cur.Value = value;
+                    }
+                    else
+                    {
+                        tab.Add(new SQLValueItem()
+                        {
+                            TabelName = tableName,
+                            UserName = userName,
+                            Type = type,
+                            Value = value,
+                            Key = key
+                        });
+                    }
                 }
             }
         }
@@ -237,23 +250,25 @@ namespace MirPlugin
         /// </summary>
         public void SaveValue(string tableName)
         {
-            var tab = GetTableSQLValue(tableName);
-            if (tab != null)
+            lock (SQLValues)
             {
-                StringBuilder builder = new StringBuilder();
-                // An empty table makes an empty statement string, which is still passed to
-                // Execute.
-                foreach (var item in tab)
+                var tab = GetTableSQLValue(tableName);
+                if (tab != null)
                 {
-                    builder.AppendLine(string.Format("replace into {0}(userName,type,key,value) values('{1}','{2}','{3}','{4}');",
-                        tableName, Escape(item.UserName), Escape(item.Type), Escape(item.Key), Escape(item.Value)));
+                    StringBuilder builder = new StringBuilder();
+                    // An empty table makes an empty statement string, which is still passed to
+                    // Execute.
+                    foreach (var item in tab)
+                    {
+                        builder.AppendLine(string.Format("replace into {0}(userName,type,key,value) values('{1}','{2}','{3}','{4}');",
+                            tableName, Escape(item.UserName), Escape(item.Type), Escape(item.Key), Escape(item.Value)));
+                    }
+                    var sql = builder.ToString();
+
+                    SqlFactory.Instance.Execute(sql);
+                    Clear(tableName);
                 }
-                var sql = builder.ToString();
-
-                SqlFactory.Instance.Execute(sql);
-                Clear(tableName);
             }
-
         }
 
         /// <summary>

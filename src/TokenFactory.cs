@@ -112,20 +112,24 @@ namespace MirPlugin
                 return new Tuple<bool, bool>(false, false);
             }
 
-            // A used-up token never matches, even with the right value.
-            if (cur.ticks == 0) return new Tuple<bool, bool>(false, false);
-            if (cur.value != guid) return new Tuple<bool, bool>(false, false);
-
-            // Example: apply with ticks 2 allows two successful checks, and the second returns
-            // (true, true).
-            cur.ticks--;
-            if (cur.ticks == 0)
+            // The token is locked so that two checks at once cannot both take its last use.
+            lock (cur)
             {
-                Token token = null;
-                tokens.TryRemove(key, out token);
-                return new Tuple<bool, bool>(true, true);
+                // A used-up token never matches, even with the right value.
+                if (cur.ticks == 0) return new Tuple<bool, bool>(false, false);
+                if (cur.value != guid) return new Tuple<bool, bool>(false, false);
+
+                // Example: apply with ticks 2 allows two successful checks, and the second returns
+                // (true, true).
+                cur.ticks--;
+                if (cur.ticks == 0)
+                {
+                    Token token = null;
+                    tokens.TryRemove(key, out token);
+                    return new Tuple<bool, bool>(true, true);
+                }
+                return new Tuple<bool, bool>(true, false);
             }
-            return new Tuple<bool, bool>(true, false);
         }
         /// <summary>
         /// Removes the token for the key. It returns (true, true) if one was present and (false,

@@ -3,16 +3,6 @@ using System;
 
 namespace MirPlugin.Common
 {
-    /// <summary>
-    /// Only Execute, the default, Interval and Cooldown are assigned in this file.
-    /// </summary>
-    public enum JobStutas
-    {
-        Identify,
-        Execute,
-        Interval,
-        Cooldown
-    }
     public static class JobFactory
     {
         /// <summary>

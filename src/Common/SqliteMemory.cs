@@ -77,8 +77,9 @@ namespace MirPlugin.Common
             // literal.
             sval = sval == null ? null : sval.Replace("'", "''");
 
-            // replace into overwrites any row with the same key and refreshes its exp.
-            var sql = string.Format("replace into {0}(key, value,exp) VALUES('{1}', '{2}',time('now','Localtime'))", this.TableName, skey, sval);
+            // replace into overwrites any row with the same key and refreshes its exp, the local
+            // date and time of the write.
+            var sql = string.Format("replace into {0}(key, value,exp) VALUES('{1}', '{2}',datetime('now','Localtime'))", this.TableName, skey, sval);
             SqliteDataConnection.Execute(sql);
 
             // A capacity of zero or less turns trimming off.

@@ -43,8 +43,9 @@ namespace MirPlugin.Common
         public Tuple<int, int> Add(IntPtr baseObject, int action)
         {
             var now = DateTime.Now;
-            // Elapsed milliseconds since the previous action, truncated to int.
-            var tick = (int)(now - LastDate).TotalMilliseconds;
+            // Elapsed milliseconds since the previous action, truncated to int; a longer gap
+            // counts as int.MaxValue.
+            var tick = (int)Math.Min((now - LastDate).TotalMilliseconds, int.MaxValue);
             // Only the first filter matching this previous action and this new action is used.
             var hasItems = StatisticsFactory.GroupItem.Where(s => s.CurrentAction == action).Where(s => s.BeforeAction == this.Action);
             var fist = hasItems.FirstOrDefault();

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using MirPlugin.Event;
 
@@ -126,17 +127,17 @@ namespace MirPlugin.Common
                 {
                     var sql = "select monName,type,attrType,valueType,value from MonsterAttribute";
                     // Reads monster bonuses from the persistent database (SqlFactory.Instance),
-                    // not the memory connection. Column 4 is read with ConvertInt, so any
-                    // fractional part of value is not carried over.
+                    // not the memory connection. Column 4 is read with ConvertDecimal, so a
+                    // fractional value is carried over.
                     var list = Data.SqlFactory.Instance.Reader(sql,
                         (seg) => new UserAttributeItem(Data.SqlFactory.Instance.ConvertString(seg, 0),
                                                        Data.SqlFactory.Instance.ConvertInt(seg, 1),
-                                                       Data.SqlFactory.Instance.ConvertInt(seg, 2), Data.SqlFactory.Instance.ConvertInt(seg, 3), Data.SqlFactory.Instance.ConvertInt(seg, 4)));
+                                                       Data.SqlFactory.Instance.ConvertInt(seg, 2), Data.SqlFactory.Instance.ConvertInt(seg, 3), Data.SqlFactory.Instance.ConvertDecimal(seg, 4)));
                     sql = "begin;\n";
                     // Each monster row is copied into the in-memory table inside one begin/commit
                     // batch. If one insert fails, the catch only logs it, and the memory table may
                     // end up partly filled.
-                    sql += string.Join("", list.Select(s => string.Format("insert into MonsterAttribute values('{0}',{1},{2},{3},{4});\n", Escape(s.userName), s.type, s.attrType, s.valueType, s.value)));
+                    sql += string.Join("", list.Select(s => string.Format(CultureInfo.InvariantCulture, "insert into MonsterAttribute values('{0}',{1},{2},{3},{4});\n", Escape(s.userName), s.type, s.attrType, s.valueType, s.value)));
                     sql += "commit;";
                     SqlConnection.Execute(sql);
                 }
@@ -207,7 +208,7 @@ namespace MirPlugin.Common
             if (source == null || !source.Any()) { return; }
 
             var sqlunion = string.Join("UNION ALL",
-                source.Select(s => string.Format(" select {0},{1},{2} ", s.Type, s.ValueType, s.Value)));
+                source.Select(s => string.Format(CultureInfo.InvariantCulture, " select {0},{1},{2} ", s.Type, s.ValueType, s.Value)));
             // The constant row with attrType -1 keeps the UNION ALL valid. It is then filtered out
             // by attrType >= 0, so entries with a negative Type are dropped as well. REPLACE
             // overwrites any row with the same (userName,type,attrType,valueType) key and gives it
@@ -273,7 +274,7 @@ namespace MirPlugin.Common
         public static void Set(IntPtr baseObject, string userName, int type, int attrType, int valueType, decimal value, TimeSpan timeSpan)
         {
             DateTime overTime = DateTime.Now + timeSpan;
-            string sql = string.Format(@"REPLACE INTO UserAttribute (
+            string sql = string.Format(CultureInfo.InvariantCulture, @"REPLACE INTO UserAttribute (
                                userName,
                                type,
                                attrType,
@@ -299,7 +300,7 @@ namespace MirPlugin.Common
             string types = string.Join(",", attrType);
             // The inner query sums values per (attrType,valueType). The outer query pivots them:
             // t1 is the valueType 0 total and t2 is the valueType 1 total. Any other valueType is
-            // counted in neither. Only rows whose expireDate is later than datetime('now') count.
+            // counted in neither. Only rows whose expireDate is later than the local time now count.
             string sql = string.Format(@"SELECT attrType,
                            sum(CASE valueType WHEN 0 THEN v ELSE 0 END) t1,
                            sum(CASE valueType WHEN 1 THEN v ELSE 0 END) t2
@@ -310,7 +311,7 @@ namespace MirPlugin.Common
                                  FROM UserAttribute
                                 WHERE userName = '{0}' AND
                                       attrType IN ({1}) AND
-                                      expireDate > datetime('now')
+                                      expireDate > datetime('now','localtime')
                                 GROUP BY attrType,
                                          valueType
                            )
@@ -337,7 +338,7 @@ namespace MirPlugin.Common
                                 WHERE userName = '{0}' AND
                                         attrType >= {1} AND
                                         attrType < {2} AND
-                                      expireDate > datetime('now')
+                                      expireDate > datetime('now','localtime')
                                 GROUP BY attrType,
                                          valueType
                            )

@@ -15,13 +15,15 @@ namespace MirPlugin.Data
         [DllImport("sqlite3.dll", EntryPoint = "sqlite3_changes", CallingConvention = CallingConvention.Cdecl)]
         private static extern int sqlite3_changes(IntPtr db);
         [DllImport("sqlite3.dll", EntryPoint = "sqlite3_open", CallingConvention = CallingConvention.Cdecl)]
-        private static extern int sqlite3_open(string path, out IntPtr db);
+        private static extern int sqlite3_open([MarshalAs(UnmanagedType.LPUTF8Str)] string path, out IntPtr db);
         [DllImport("sqlite3.dll", EntryPoint = "sqlite3_close", CallingConvention = CallingConvention.Cdecl)]
         private static extern int sqlite3_close(IntPtr db);
         [DllImport("sqlite3.dll", EntryPoint = "sqlite3_exec", CallingConvention = CallingConvention.Cdecl)]
-        private static extern int sqlite3_exec(IntPtr hwnd, string str, IntPtr callback, IntPtr p, out IntPtr errorMsg);
+        private static extern int sqlite3_exec(IntPtr hwnd, [MarshalAs(UnmanagedType.LPUTF8Str)] string str, IntPtr callback, IntPtr p, out IntPtr errorMsg);
+        [DllImport("sqlite3.dll", EntryPoint = "sqlite3_free", CallingConvention = CallingConvention.Cdecl)]
+        private static extern void sqlite3_free(IntPtr p);
         [DllImport("sqlite3.dll", EntryPoint = "sqlite3_exec", CallingConvention = CallingConvention.Cdecl)]
-        private static extern int sqlite3_reader(IntPtr hwnd, string str, ReaderCallBack callback, IntPtr p, out IntPtr errorMsg);
+        private static extern int sqlite3_reader(IntPtr hwnd, [MarshalAs(UnmanagedType.LPUTF8Str)] string str, ReaderCallBack callback, IntPtr p, out IntPtr errorMsg);
         public IntPtr Connection = IntPtr.Zero;
         /// <summary>
         /// True only after the parameterless constructor. When false, Execute and Reader remove
@@ -162,15 +164,14 @@ namespace MirPlugin.Data
             return ConvertClass.StringWrapper(StringFromNativeUtf8(sqlite3_column_text(obj, index)));
         }
         /// <summary>
-        /// Decodes with the ANSI code page, not UTF-8 as ConvertString does. A NULL column gives an
-        /// empty string.
+        /// Decodes UTF-8, as ConvertString does. A NULL column gives an empty string.
         /// </summary>
         public override string ConvertString2(IntPtr obj, int index)
         {
             IntPtr ptr = sqlite3_column_text(obj, index);
             if (ptr != IntPtr.Zero)
             {
-                return Marshal.PtrToStringAnsi(ptr);
+                return StringFromNativeUtf8(ptr);
             }
             return String.Empty;
         }
@@ -236,7 +237,9 @@ namespace MirPlugin.Data
                 int ret = sqlite3_exec(Connection, connection_string, IntPtr.Zero, IntPtr.Zero, out errorMsg);
                 if (ret != SQLITE_OK)
                 {
-                    MirPlugin.LogHelper.Warn($"执行失败sql:{sql},ret:{ret}");
+                    // SQLite's message is logged, then freed.
+                    MirPlugin.LogHelper.Warn($"执行失败sql:{sql},ret:{ret},error:{StringFromNativeUtf8(errorMsg)}");
+                    sqlite3_free(errorMsg);
                     return  -1 * ret;
                 }
                 // sqlite3_changes counts only the most recent INSERT, UPDATE or DELETE, so for a
@@ -256,7 +259,7 @@ namespace MirPlugin.Data
         }
 
         [DllImport("sqlite3.dll", EntryPoint = "sqlite3_prepare_v2", CallingConvention = CallingConvention.Cdecl)]
-        private static extern int sqlite3_prepare_v2(IntPtr db, string zSql, int nByte, out IntPtr ppStmpt, IntPtr pzTail);
+        private static extern int sqlite3_prepare_v2(IntPtr db, [MarshalAs(UnmanagedType.LPUTF8Str)] string zSql, int nByte, out IntPtr ppStmpt, IntPtr pzTail);
         [DllImport("sqlite3.dll", EntryPoint = "sqlite3_step", CallingConvention = CallingConvention.Cdecl)]
         private static extern int sqlite3_step(IntPtr ppStmt);
 

@@ -1,19 +1,20 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Diagnostics;
 
 namespace MirPlugin.UserCmd
 {
     /// <summary>
-    /// One static stopwatch is shared by every player and NPC, so a start from one script restarts
-    /// the timing for all of them.
+    /// Each player has a stopwatch of its own, so a start from one player's script does not restart
+    /// another's.
     /// </summary>
     public static class StopwatchUserCmd
     {
         /// <summary>
-        /// watch
+        /// watch, per player
         /// </summary>
-        public static Stopwatch watch { get; set; }
+        public static ConcurrentDictionary<IntPtr, Stopwatch> watches { get; } = new ConcurrentDictionary<IntPtr, Stopwatch>();
         /// <summary>
         /// 注册秒表指令
         /// </summary>
@@ -33,11 +34,12 @@ namespace MirPlugin.UserCmd
             string sParam5, int nParam5, string sParam6, int nParam6, string sParam7, int nParam7, string sParam8, int nParam8,
             string sParam9, int nParam9, string sParam10, int nParam10)
         {
-            if (watch == null)
+            Stopwatch watch;
+            if (!watches.TryGetValue(PlayObject, out watch))
             {
                 // The first call creates and starts the watch, and later calls reset the elapsed
                 // time to zero and run it again.
-                watch = Stopwatch.StartNew();
+                watches[PlayObject] = Stopwatch.StartNew();
             }
             else
             {
@@ -57,7 +59,8 @@ namespace MirPlugin.UserCmd
             string sParam5, int nParam5, string sParam6, int nParam6, string sParam7, int nParam7, string sParam8, int nParam8,
             string sParam9, int nParam9, string sParam10, int nParam10)
         {
-            if (watch == null)
+            Stopwatch watch;
+            if (!watches.TryGetValue(PlayObject, out watch))
             {
                 // Stopping before any start gives an elapsed time of zero instead of a null
                 // reference.

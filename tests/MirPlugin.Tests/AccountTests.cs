@@ -158,6 +158,30 @@ namespace MirPlugin.Tests
             Assert.Equal("55", a["N1"]);
         }
 
+        // Halves are kept in the balance and written with a decimal point whatever the culture.
+        [Fact]
+        public void PointFractionsAreKeptUnderACommaCulture()
+        {
+            var culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try
+            {
+                var p = new Player();
+                p.Run("$pa_init");
+                Assert.Equal(1, p.Check("$pa_set g3_half 9"));
+                Assert.Equal(1, p.Check("$pa_set g3_half 9"));
+                p.Run("$pa_get2 g3_silver N1");
+                Assert.Equal("9", p["N1"]);
+                Assert.Equal(1, p.Check("$pa_set g3_gold_half 3"));
+                Assert.Equal("1.5", SqlFactory.QuerySQLString($"select Balance from PointAudit where AccountID='{p.Name}'", false));
+                Assert.Equal("4.5,4.5,1.5", SqlFactory.QuerySQLString($"select group&ampconcat(Balance) from PointAuditLog where AccountID='{p.Name}'", false));
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
+        }
+
         [Fact]
         public void BoxOpenGivesItemsAndKeepsTheFailCountInItsVariable()
         {
@@ -220,9 +244,13 @@ namespace MirPlugin.Tests
             Assert.Equal("-1", p["N4"]);
             Assert.Equal(new[] { "时钟运行时间:" + ms / 1000 + "秒" }, p.Messages);
 
+            // each player has a watch of its own
+            var q = new Player();
             p.Run("$sw_start");
+            Thread.Sleep(100);
+            q.Run("$sw_start");
             p.Run("$sw_stop N5 s");
-            Assert.True(int.Parse(p["N5"]) < ms);
+            Assert.InRange(int.Parse(p["N5"]), 100, ms - 1);
         }
 
         [Fact]

@@ -200,6 +200,11 @@ namespace MirPlugin.Tests
             p.Run("$d_diff <$STR(S1)> <$STR(S5)> mm N2");
             p.Run("$d_diff <$STR(S5)> <$STR(S1)> seconds N3");
             Assert.Equal(new[] { "1", "-1", "90" }, new[] { p["N1"], p["N2"], p["N3"] });
+            // 30 days in milliseconds is past the int range: no number is stored.
+            p.Run("$d_add <$STR(S1)> dd 30 S7");
+            p["N4"] = "5";
+            Assert.Equal(1, p.Run("$d_diff <$STR(S7)> <$STR(S1)> ssss N4"));
+            Assert.Equal("0", p["N4"]);
 
             // Text that is no ticks gives an empty result.
             p["S6"] = "old";

@@ -263,6 +263,45 @@ namespace MirPlugin.Tests
             Assert.Equal("4;it's", p["S1"]);
         }
 
+        // Job 3: values set from several threads while saves run all reach the table.
+        [Fact]
+        public void SqlValuesSetWhileOthersSaveAreAllKept()
+        {
+            System.GC.KeepAlive(Plugin.Result);
+            var errors = new System.Collections.Concurrent.ConcurrentBag<System.Exception>();
+            var threads = Enumerable.Range(0, 4).Select(t => new Thread(() =>
+            {
+                try
+                {
+                    for (int i = 0; i < 100; i++)
+                    {
+                        SQLValue.Instance.SetValue("sv_values", "g1many", "t" + t, "k" + i, i.ToString());
+                        if (i % 25 == 24) SQLValue.Instance.SaveValue("sv_values");
+                    }
+                }
+                catch (System.Exception ex) { errors.Add(ex); }
+            })).ToList();
+            threads.ForEach(s => s.Start());
+            threads.ForEach(s => s.Join());
+            Assert.Empty(errors);
+            SQLValue.Instance.SaveValue("sv_values");
+            Assert.Equal("400", Data.SqlFactory.QuerySQLString("select count(*) from sv&ampvalues where userName='g1many'", false));
+        }
+
+        // A sqlite cache over its max keeps the rows written last, by date and time.
+        [Fact]
+        public void SqliteCacheKeepsTheRowsWrittenLast()
+        {
+            System.GC.KeepAlive(Plugin.Result);
+            var cache = LeastCacheFactory.CreateCache<int>(1, 0, "g1trim", "sqlite");
+            var db = LeastCacheFactory.GetMemorySqliteDataConnection();
+            db.Execute("replace into g1trim(key, value, exp) values('old', '1', datetime('now','localtime','-1 day'))");
+            cache.Add("new", 2);
+            Assert.Equal(new[] { 0, 2 }, new[] { cache.GetOrDefault("old"), cache.GetOrDefault("new") });
+            Assert.Equal(1, db.Reader("select count(*) from g1trim where date(exp) = date('now','localtime')", seg => db.ConvertInt(seg, 0)).First());
+            cache.Dispose();
+        }
+
         // At max entries LRU drops the entry used longest ago, LFU the one used least often
         // (longest ago among equals); adding a held key evicts nothing.
         [Fact]

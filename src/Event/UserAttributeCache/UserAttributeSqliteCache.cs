@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Globalization;
 using System.Linq;
 using MirPlugin.Common;
 using MirPlugin.Data;
@@ -251,7 +252,7 @@ namespace MirPlugin.Event.UserAttributeCache
                     // connection; the two stores are separate.
                     var data = SqlFactory.Instance.Reader(sql, seg =>
                      {
-                         return new UserAttributeItem(SqlFactory.Instance.ConvertString(seg, 0), SqlFactory.Instance.ConvertInt(seg, 1),SqlFactory.Instance.ConvertInt(seg, 2), SqlFactory.Instance.ConvertInt(seg, 3), SqlFactory.Instance.ConvertInt(seg, 4));
+                         return new UserAttributeItem(SqlFactory.Instance.ConvertString(seg, 0), SqlFactory.Instance.ConvertInt(seg, 1),SqlFactory.Instance.ConvertInt(seg, 2), SqlFactory.Instance.ConvertInt(seg, 3), SqlFactory.Instance.ConvertDecimal(seg, 4));
 
                      });
                     // All inserts go in one begin/commit script so they run as one transaction.
@@ -260,7 +261,7 @@ namespace MirPlugin.Event.UserAttributeCache
                     sql = "begin;\n";
                     // Values are inserted by position, so each row must follow the column order of
                     // CreateMonsterAttributeTable.
-                    sql += string.Join("", data.Select(s => $"insert into MonsterAttribute values('{Escape(s.userName)}',{s.type},{s.attrType},{s.valueType},{s.value});\n"));
+                    sql += string.Join("", data.Select(s => $"insert into MonsterAttribute values('{Escape(s.userName)}',{s.type},{s.attrType},{s.valueType},{s.value.ToString(CultureInfo.InvariantCulture)});\n"));
                     sql+="commit;";
                     var ret = SqlConnection.Execute(sql);
                 }
@@ -305,7 +306,7 @@ namespace MirPlugin.Event.UserAttributeCache
                                       sum(value) v
                                  FROM UserAttribute
                                 WHERE userName = '{Escape(userName)}' AND
-                                      expireDate > datetime('now')
+                                      expireDate > datetime('now','localtime')
                                 GROUP BY attrType,
                                          valueType
                            )
@@ -382,7 +383,7 @@ namespace MirPlugin.Event.UserAttributeCache
             // (5,0,10) and (6,1,2) give " select 5,0,10 UNION ALL select 6,1,2 ".
             var multiSource = string.Join("UNION ALL",
                                source.Select(s =>
-                               $" select {s.Type},{s.ValueType},{s.Value} "));
+                               $" select {s.Type},{s.ValueType},{s.Value.ToString(CultureInfo.InvariantCulture)} "));
 
 
             // The leading row -1, 0, 0 gives the union its column names, since SQLite names union
@@ -442,7 +443,7 @@ namespace MirPlugin.Event.UserAttributeCache
                                        value,
                                        expireDate
                                    )
-                                   VALUES ('{Escape(userName)}',{type},{attrType},{valueType},{value},'{date.ToString("yyyy-MM-dd HH:mm:ss")}'
+                                   VALUES ('{Escape(userName)}',{type},{attrType},{valueType},{value.ToString(CultureInfo.InvariantCulture)},'{date.ToString("yyyy-MM-dd HH:mm:ss")}'
                                    );";
 
             try

@@ -7,6 +7,7 @@ INSERT INTO PointService (ID, Name, TypeID, Calculation) VALUES (301, 'g3_buy', 
 INSERT INTO PointService (ID, Name, TypeID, Calculation) VALUES (302, 'g3_double', 301, 2);
 INSERT INTO PointService (ID, Name, TypeID, Calculation) VALUES (303, 'g3_half', 302, 0.5);
 INSERT INTO PointService (ID, Name, TypeID, Calculation) VALUES (304, 'g3_tax', 303, 1);
+INSERT INTO PointService (ID, Name, TypeID, Calculation) VALUES (305, 'g3_gold_half', 301, 0.5);
 -- g3_old: an audit sum of 12 gold (its Account row says 0) and 4 silver kept in Account only
 INSERT INTO Account (TypeID, AccountID, Balance) VALUES (301, 'g3_old', 0);
 INSERT INTO Account (TypeID, AccountID, Balance) VALUES (302, 'g3_old', 4);
