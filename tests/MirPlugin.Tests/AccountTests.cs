@@ -8,7 +8,7 @@ using Xunit;
 namespace MirPlugin.Tests
 {
     /// <summary>
-    /// Auto values, tokens, points, treasure box, stopwatch and red packets (jobs 5, 8, 10-13).
+    /// Auto values, tokens, points, treasure box, stopwatch and red packets.
     /// Seed rows: Data/account.sql.
     /// </summary>
     public class AccountTests

@@ -10,7 +10,7 @@ using Xunit;
 namespace MirPlugin.Tests
 {
     /// <summary>
-    /// Jobs 14 to 17: player attributes, login and ghost, ability recalculation, attacks.
+    /// Player attributes, login and ghost, ability recalculation, attacks.
     /// </summary>
     public class EventTests
     {
@@ -197,7 +197,7 @@ namespace MirPlugin.Tests
     }
 
     /// <summary>
-    /// Jobs 18 and 19: the plug-in's menu and its logs.
+    /// The plug-in's menu and its logs.
     /// </summary>
     public class MenuLogTests
     {

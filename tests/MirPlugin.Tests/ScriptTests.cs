@@ -7,7 +7,7 @@ using Xunit;
 namespace MirPlugin.Tests
 {
     /// <summary>
-    /// Jobs 4 (common), 6 (math), 7 (dates) and 9 (strings): script lines through the stand-in host.
+    /// Common, math, date and string commands: script lines through the stand-in host.
     /// </summary>
     public class ScriptTests
     {

@@ -8,11 +8,11 @@ using Xunit;
 namespace MirPlugin.Tests
 {
     /// <summary>
-    /// Jobs 2 (SQL queries from the resource cache) and 3 (SQL values); seed: Data/sql.sql.
+    /// SQL queries from the resource cache and SQL values; seed: Data/sql.sql.
     /// </summary>
     public class SqlTests
     {
-        // Job 2: each $s_* command through the plug-in, on the ResourceCache table's resources.
+        // Each $s_* command through the plug-in, on the ResourceCache table's resources.
         [Fact]
         public void QueryCommandsRunTheTablesResources()
         {
@@ -36,7 +36,7 @@ namespace MirPlugin.Tests
             Assert.Equal(0, p.Check("$s_execute g1_unlog,hello"));
         }
 
-        // Job 2, harmless mistakes: an unknown key, an empty expression, an unknown condition.
+        // Harmless mistakes: an unknown key, an empty expression, an unknown condition.
         [Fact]
         public void UnknownKeysAndEmptyExpressionsFail()
         {
@@ -200,7 +200,7 @@ namespace MirPlugin.Tests
             Assert.Equal(0, p.Run("$s_get_int g1_json N1"));
         }
 
-        // Job 3: values per player and "global", read one at a time, split, or summed.
+        // Values per player and "global", read one at a time, split, or summed.
         [Fact]
         public void SqlValuesAreKeptPerPlayerAndGlobal()
         {
@@ -224,7 +224,7 @@ namespace MirPlugin.Tests
             Assert.Equal("3", q["N1"]);
         }
 
-        // Job 3, harmless mistake: no table name.
+        // Harmless mistake: no table name.
         [Fact]
         public void SqlValueCommandsWithoutTableFail()
         {
@@ -263,7 +263,7 @@ namespace MirPlugin.Tests
             Assert.Equal("4;it's", p["S1"]);
         }
 
-        // Job 3: values set from several threads while saves run all reach the table.
+        // Values set from several threads while saves run all reach the table.
         [Fact]
         public void SqlValuesSetWhileOthersSaveAreAllKept()
         {

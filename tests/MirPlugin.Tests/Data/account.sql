@@ -1,4 +1,4 @@
--- Group 3 (AccountTests): points, treasure box
+-- AccountTests: points, treasure box
 -- Point types: gold is audited and has a label, silver is not audited, the system type books under g3_bank
 INSERT INTO PointType (ID, Name, SystemName, isSavePointAudit, GotoStr) VALUES (301, 'g3_gold', NULL, 1, 'g3_gold_changed');
 INSERT INTO PointType (ID, Name, SystemName, isSavePointAudit, GotoStr) VALUES (302, 'g3_silver', NULL, 0, NULL);

@@ -1,4 +1,4 @@
--- Group 4 (attributes, login, recalculation, attacks): rows keyed 44xx / named g4_
+-- EventTests (attributes, login, recalculation, attacks): rows keyed 44xx / named g4_
 -- $ut_set 14401 jumps to this label; 14402 is the attribute a worn item carries
 INSERT INTO AttributeEventDetail (id, Event) VALUES (4401, 'g4_@ut_event'), (4402, 'g4_@worn_event');
 -- Working-record slots: AttributePositionEnum value e at byte offset 4 * e

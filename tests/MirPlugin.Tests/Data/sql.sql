@@ -1,4 +1,4 @@
--- Jobs 2 and 3 (SqlTests): data the g1_ resources read, and the resources themselves.
+-- SqlTests: data the g1_ resources read, and the resources themselves.
 -- A resource's text is a format template ({0}, {1}: the script's parameters); an '_' in it reads
 -- as a space when queried, '&amp' as '_'.
 CREATE TABLE g1items (name TEXT, qty INT);
