@@ -32,7 +32,7 @@ namespace MirPlugin
                 // registered commands each one sees.
                 ExecuteUserCmd = new MirEvent<ExecuteUserCmd>(OutDLL.GetQuestActionProcessEvent(), QuestFunction);
 
-                LoadQuestCmd = new MirEvent<OutUserCmd>(OutDLL.GetLoadQuestActionCmdkEvent(), LoadQuestActionCmd);
+                LoadQuestCmd = new MirEvent<OutUserCmd>(OutDLL.GetLoadQuestActionCmdEvent(), LoadQuestActionCmd);
             }
             else
             {
@@ -182,7 +182,7 @@ namespace MirPlugin
 
         public T NewEvent { get; set; }
 
-        public Action<T> SetFcuntion { get; private set; }
+        public Action<T> SetFunction { get; private set; }
 
         /// <summary>
         /// Item1 is the host's current handler and Item2 the setter for that slot.
@@ -206,7 +206,7 @@ namespace MirPlugin
 
 
             OldEvent = oldCall.Item1;
-            SetFcuntion = oldCall.Item2;
+            SetFunction = oldCall.Item2;
 
 
 
@@ -218,18 +218,18 @@ namespace MirPlugin
             }
             // The hook takes effect here. A null setter has only been logged above, so this call
             // would throw.
-            SetFcuntion(NewEvent);
+            SetFunction(NewEvent);
         }
 
 
 
         public void Dispose()
         {
-            if (SetFcuntion != null)
+            if (SetFunction != null)
             {
 
                 // Writes back the handler saved at construction, even if it was null.
-                SetFcuntion(OldEvent);
+                SetFunction(OldEvent);
             }
         }
     }

@@ -507,30 +507,30 @@ namespace MirPlugin
             {
                 // Finds the "工具" menu, then the "try plugin" item under it. Both lookups match by
                 // substring of the caption.
-                IntPtr hwnd = TMainMenu_MenuItem();
-                IntPtr tHwnd = IntPtr.Zero;
-                if (hwnd != IntPtr.Zero)
+                IntPtr menuItem = TMainMenu_MenuItem();
+                IntPtr childItem = IntPtr.Zero;
+                if (menuItem != IntPtr.Zero)
                 {
-                    tHwnd = GetMenu(hwnd, "工具");
+                    childItem = GetMenu(menuItem, "工具");
                 }
-                // When "工具" is not found, tHwnd stays zero, so the "try plugin" lookup is skipped
+                // When "工具" is not found, childItem stays zero, so the "try plugin" lookup is skipped
                 // and the item is inserted into the top-level menu instead.
-                if (tHwnd != IntPtr.Zero)
+                if (childItem != IntPtr.Zero)
                 {
-                    hwnd = tHwnd;
-                    tHwnd = GetMenu(hwnd, "try plugin");
+                    menuItem = childItem;
+                    childItem = GetMenu(menuItem, "try plugin");
                 }
-                if (tHwnd != IntPtr.Zero)
+                if (childItem != IntPtr.Zero)
                 {
-                    hwnd = tHwnd;
+                    menuItem = childItem;
                 }
                 else {
                     // The new item goes at index Count - 1, just before the last existing item. An
                     // empty menu gives an index of -1.
-                    int c = TMainMenu_MenuItem_Count(hwnd);
+                    int count = TMainMenu_MenuItem_Count(menuItem);
                     // The caption comes from StringToHGlobalAnsi and is never freed here. The host
                     // menu receives this unmanaged pointer.
-                    hwnd = TMainMenu_MenuItem_Insert(hwnd, c - 1, ToPChar("try plugin(&S)"), null, IntPtr.Zero);
+                    menuItem = TMainMenu_MenuItem_Insert(menuItem, count - 1, ToPChar("try plugin(&S)"), null, IntPtr.Zero);
                 }
 
                 // Entries are added after the menu lookup, so calling CreateMenu a second time
@@ -592,7 +592,7 @@ namespace MirPlugin
                     var guid = item.Key;
                     MenuClickAction click = () => ExecuteClick(guid);
                     MenuClickActions.Add(click);
-                    TMainMenu_MenuItem_Add(hwnd, ToPChar(item.Value.Item1), click, IntPtr.Zero);
+                    TMainMenu_MenuItem_Add(menuItem, ToPChar(item.Value.Item1), click, IntPtr.Zero);
                 }
 
                 LogHelper.Info("Load the custom menu successfully...");
@@ -682,7 +682,7 @@ namespace MirPlugin
         /// 获取任务类型脚本指令动作名称加载完执行事件
         /// </summary>
         /// <returns></returns>
-        public static Tuple<OutUserCmd, Action<OutUserCmd>> GetLoadQuestActionCmdkEvent()
+        public static Tuple<OutUserCmd, Action<OutUserCmd>> GetLoadQuestActionCmdEvent()
         {
             return new Tuple<OutUserCmd, Action<OutUserCmd>>(GetHookLoadQuestActionCmd(), SetHookLoadQuestActionCmd);
         }
@@ -753,16 +753,16 @@ namespace MirPlugin
             return new Tuple<ServcerMessage, Action<ServcerMessage>>(GetHookPlayObjectFilterStopOperateMessage(), SetHookPlayObjectFilterStopOperateMessage);
         }
 
-        private static IntPtr GetMenu(IntPtr hwnd, string str)
+        private static IntPtr GetMenu(IntPtr menuItem, string str)
         {
-            int cout = TMainMenu_MenuItem_Count(hwnd);
-            for (int i = 0; i < cout; i++)
+            int count = TMainMenu_MenuItem_Count(menuItem);
+            for (int i = 0; i < count; i++)
             {
-                IntPtr Child = TMainMenu_MenuItem_Get(hwnd, i);
-                string text = IntptrToString(TMainMenu_MenuItem_GetCaption(Child));
+                IntPtr Child = TMainMenu_MenuItem_Get(menuItem, i);
+                string caption = IntptrToString(TMainMenu_MenuItem_GetCaption(Child));
                 // Returns the first child whose caption contains the text. A child with a null
                 // caption would throw on Contains, and the caller's catch handles it.
-                if (text.Contains(str))
+                if (caption.Contains(str))
                 {
                     return Child;
                 }
@@ -775,11 +775,11 @@ namespace MirPlugin
         {
             // 计算带汉字字符串长度
             if (str.Length == 0) return 0;
-            ASCIIEncoding n = new ASCIIEncoding();
+            ASCIIEncoding encoding = new ASCIIEncoding();
             // 得到字符串长度
             int byteLen = 0;
             // 参数str是你所要检测的字符串
-            byte[] bytes = n.GetBytes(str);
+            byte[] bytes = encoding.GetBytes(str);
             for (int i = 0; i < bytes.Length; i++) {
                 // 因为是双字节所以asll返回值是63
                 if (bytes[i] == 63) {

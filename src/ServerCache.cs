@@ -33,11 +33,11 @@ namespace MirPlugin
         }
         public void Auto_Send_Event(IntPtr userInstance, string label, string key, int value)
         {
-           var ptrytemp= OutDLL.TUserEngine_FunctionNPC();
+           var npc= OutDLL.TUserEngine_FunctionNPC();
                 // The value is written into the user variable before the jump, so the label script
                 // can read it.
-                UserVarValue.SetVal(ptrytemp, userInstance, key, value);
-                OutDLL.TNormNpc_GotoLable(ptrytemp, userInstance, label, false);
+                UserVarValue.SetVal(npc, userInstance, key, value);
+                OutDLL.TNormNpc_GotoLable(npc, userInstance, label, false);
         }
     }
 }

@@ -100,11 +100,11 @@ namespace MirPlugin
             if ((!key.StartsWith("S")) && (!key.StartsWith("P")))
             {
                 key = VarName(key);
-                string str = string.Empty;
-                int num = 0;
+                string sValue;
+                int nValue;
                 // The native call fills both outputs, and only the numeric one is returned.
-                OutDLL.TNormNpc_GetVarValue(npc, PlayObject, key, out str, out num);
-                return num;
+                OutDLL.TNormNpc_GetVarValue(npc, PlayObject, key, out sValue, out nValue);
+                return nValue;
             }
             else
             {
@@ -118,11 +118,11 @@ namespace MirPlugin
             if ((key.StartsWith("S")) || (key.StartsWith("P")))
             {
                 key = VarName(key);
-                string str = string.Empty;
-                int num = 0;
-                OutDLL.TNormNpc_GetVarValue(npc, PlayObject, key, out str, out num);
+                string sValue;
+                int nValue;
+                OutDLL.TNormNpc_GetVarValue(npc, PlayObject, key, out sValue, out nValue);
 
-                return str;
+                return sValue;
             }
             else
             {
