@@ -148,11 +148,11 @@ namespace MirPlugin
                     // Only the first character of the sixth parameter is used as the separator.
                     // For example, "a,b,c" with "," looks up three values, and the results are
                     // joined back with "," into one string.
-                    var splitStr = sParam6.FirstOrDefault();
+                    var separator = sParam6.FirstOrDefault();
                     // Each split piece is lower-cased to match how $sv_set stored its values.
-                    var vals = sParam4.Split(splitStr).Select(s => s.ToLower());
+                    var vals = sParam4.Split(separator).Select(s => s.ToLower());
                     var result = SQLValue.Instance.GetValue(sParam1.ToLower(), val, sParam3.ToLower(), vals);                
-                    UserVarValue.SetVal(npc, PlayObject, valName, string.Join(splitStr.ToString(), result));
+                    UserVarValue.SetVal(npc, PlayObject, valName, string.Join(separator.ToString(), result));
                 }
                 return true;
             }

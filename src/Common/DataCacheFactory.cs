@@ -62,15 +62,15 @@ namespace MirPlugin.Common
         {
             // Item1 is false when the key is absent, and also when the cache could not be loaded
             // and is still null.
-            var temp = GetResourceCache(key);
-            if(temp.Item1 == false)
+            var lookup = GetResourceCache(key);
+            if(lookup.Item1 == false)
             {
                 return null;
             }
 
             // Formatting works on a copy so the cached template keeps its placeholders. For
             // example, a template "{0} hp" with Params {5} gives "5 hp" only in the returned copy.
-            var resource = temp.Item2.Copy();
+            var resource = lookup.Item2.Copy();
             // With null or empty Params the text is returned unformatted, so any braces in it are
             // left as they are.
             if (Params != null && Params.Any() )

@@ -11,8 +11,8 @@ namespace MirPlugin.Data
     /// </summary>
     public abstract class IDataBase<TSeg>
     {
-        public abstract IEnumerable<T> Reader<T>(string sql, Action<TSeg, T> func) where T : new();
-        public abstract IEnumerable<T> Reader<T>(string sql, Func<TSeg, T> action);
+        public abstract IEnumerable<T> Reader<T>(string sql, Action<TSeg, T> action) where T : new();
+        public abstract IEnumerable<T> Reader<T>(string sql, Func<TSeg, T> func);
         public abstract int Execute(string sql);
         public abstract int ConvertInt(TSeg obj, int index);
         public abstract string ConvertString(TSeg obj, int index);
@@ -31,14 +31,14 @@ namespace MirPlugin.Data
             LogHelper.Info("Register additional database services");
             string sqlitePath = getConfig.Get(ConfigConst.sqlitePath);
             // Checked before the empty test; IsPathRooted gives false for an empty string.
-            bool isPath = Path.IsPathRooted(sqlitePath);
+            bool isRooted = Path.IsPathRooted(sqlitePath);
             if (!string.IsNullOrEmpty(sqlitePath))
             {
-                if (!isPath)
+                if (!isRooted)
                 {
-                    string ppp = getConfig.Get(ConfigConst.baseDir);
+                    string baseDir = getConfig.Get(ConfigConst.baseDir);
                     // A relative path is joined onto the configured base directory.
-                    sqlitePath = Path.Combine(ppp, sqlitePath);
+                    sqlitePath = Path.Combine(baseDir, sqlitePath);
                 }
                 if (!string.IsNullOrEmpty(sqlitePath))
                 {
@@ -95,7 +95,7 @@ namespace MirPlugin.Data
                         }
                     }
                 }
-                var reout = Instance.Reader<string[]>(sql, (seg) =>
+                var rows = Instance.Reader<string[]>(sql, (seg) =>
                 {
                     int i = 0;
                     var strs = new string[lineCount];
@@ -106,15 +106,15 @@ namespace MirPlugin.Data
                     }
                     return strs;
                 });
-                if (reout == null)
+                if (rows == null)
                 {
-                    reout = new List<string[]>();
+                    rows = new List<string[]>();
                 }
                 // Materialised once so logging and caching do not run the query again.
-                var list = reout.ToList();
+                var list = rows.ToList();
                 if (ConfigHelper.GetBool(ConfigHelper.Instance, ConfigConst.debug))
                 {
-                    foreach (var item in reout)
+                    foreach (var item in rows)
                     {
                         LogHelper.SQL("The result of the execution of SQL is:" + string.Join(",", item));
                     }
@@ -149,14 +149,14 @@ namespace MirPlugin.Data
         /// 执行返回对于的对象
         /// </summary>
         /// <param name="sql"></param>
-        /// <param name="key"></param>
+        /// <param name="separator"></param>
         /// <param name="cache"></param>
         /// <returns></returns>
-        public static string QuerySQLStringJoin(string sql, string key, bool cache)
+        public static string QuerySQLStringJoin(string sql, string separator, bool cache)
         {
             // Joins the first column of every row with the given separator; no rows gives an empty
             // string.
-            return string.Join(key, QuerySQLList(sql, 1, cache).Select(s => s.FirstOrDefault()));
+            return string.Join(separator, QuerySQLList(sql, 1, cache).Select(s => s.FirstOrDefault()));
         }
         public static int QuerySQLInt(string sql, bool cache)
         {

@@ -19,11 +19,11 @@ namespace MirPlugin.Data
         [DllImport("sqlite3.dll", EntryPoint = "sqlite3_close", CallingConvention = CallingConvention.Cdecl)]
         private static extern int sqlite3_close(IntPtr db);
         [DllImport("sqlite3.dll", EntryPoint = "sqlite3_exec", CallingConvention = CallingConvention.Cdecl)]
-        private static extern int sqlite3_exec(IntPtr hwnd, [MarshalAs(UnmanagedType.LPUTF8Str)] string str, IntPtr callback, IntPtr p, out IntPtr errorMsg);
+        private static extern int sqlite3_exec(IntPtr db, [MarshalAs(UnmanagedType.LPUTF8Str)] string str, IntPtr callback, IntPtr p, out IntPtr errorMsg);
         [DllImport("sqlite3.dll", EntryPoint = "sqlite3_free", CallingConvention = CallingConvention.Cdecl)]
         private static extern void sqlite3_free(IntPtr p);
         [DllImport("sqlite3.dll", EntryPoint = "sqlite3_exec", CallingConvention = CallingConvention.Cdecl)]
-        private static extern int sqlite3_reader(IntPtr hwnd, [MarshalAs(UnmanagedType.LPUTF8Str)] string str, ReaderCallBack callback, IntPtr p, out IntPtr errorMsg);
+        private static extern int sqlite3_reader(IntPtr db, [MarshalAs(UnmanagedType.LPUTF8Str)] string str, ReaderCallBack callback, IntPtr p, out IntPtr errorMsg);
         public IntPtr Connection = IntPtr.Zero;
         /// <summary>
         /// True only after the parameterless constructor. When false, Execute and Reader remove
@@ -48,10 +48,10 @@ namespace MirPlugin.Data
             {
                 System.IO.Directory.CreateDirectory(new System.IO.FileInfo(path).DirectoryName);
             }
-            string tmp = MirPlugin.ConfigHelper.Instance.Get(MirPlugin.ConfigConst.sqliteFormat);
+            string format = MirPlugin.ConfigHelper.Instance.Get(MirPlugin.ConfigConst.sqliteFormat);
 
-            if (!String.IsNullOrEmpty(tmp))
-                path = string.Format(tmp, path);
+            if (!String.IsNullOrEmpty(format))
+                path = string.Format(format, path);
 
             string utf8_connection_string = String2UTF8(path);
 
@@ -84,10 +84,10 @@ namespace MirPlugin.Data
                 {
                     System.IO.Directory.CreateDirectory(new System.IO.FileInfo(path).DirectoryName);
                 }
-                string tmp = MirPlugin.ConfigHelper.Instance.Get(MirPlugin.ConfigConst.sqliteFormat);
+                string format = MirPlugin.ConfigHelper.Instance.Get(MirPlugin.ConfigConst.sqliteFormat);
 
-                if (!String.IsNullOrEmpty(tmp))
-                    path = string.Format(tmp, path);
+                if (!String.IsNullOrEmpty(format))
+                    path = string.Format(format, path);
 
                 string utf8_connection_string = String2UTF8(path);
 
@@ -210,7 +210,7 @@ namespace MirPlugin.Data
         [DllImport("sqlite3.dll", EntryPoint = "sqlite3_finalize", CallingConvention = CallingConvention.Cdecl)]
         static extern void sqlite3_finalize(IntPtr ppStmt);
         [DllImport("sqlite3.dll", EntryPoint = "sqlite3_errmsg", CallingConvention = CallingConvention.Cdecl)]
-        private static extern string sqlite3_errmsg(IntPtr hwnd);
+        private static extern string sqlite3_errmsg(IntPtr db);
 
         /// <summary>
         /// Returns -1000 without a connection, the negated SQLite code on failure (e.g. 19 gives
@@ -230,11 +230,11 @@ namespace MirPlugin.Data
                 {
                     sql = sql.Replace("drop", "");
                 }
-                string connection_string = String2UTF8(sql);
+                string utf8_sql = String2UTF8(sql);
                 IntPtr errorMsg = IntPtr.Zero;
                 // sqlite3_exec runs every ';'-separated statement in turn and stops at the first
                 // failure.
-                int ret = sqlite3_exec(Connection, connection_string, IntPtr.Zero, IntPtr.Zero, out errorMsg);
+                int ret = sqlite3_exec(Connection, utf8_sql, IntPtr.Zero, IntPtr.Zero, out errorMsg);
                 if (ret != SQLITE_OK)
                 {
                     // SQLite's message is logged, then freed.
@@ -268,7 +268,7 @@ namespace MirPlugin.Data
         /// An empty array comes back for no connection, a prepare error or an exception, so callers
         /// cannot tell failure from no rows.
         /// </summary>
-        public override IEnumerable<T> Reader<T>(string sql, Func<IntPtr, T> action)
+        public override IEnumerable<T> Reader<T>(string sql, Func<IntPtr, T> func)
         {
             if (Connection == IntPtr.Zero)
             {
@@ -281,17 +281,17 @@ namespace MirPlugin.Data
             }
             List<T> res = new List<T>();
             IntPtr pstmt = IntPtr.Zero;
-            string connection_string = String2UTF8(sql);
+            string utf8_sql = String2UTF8(sql);
             try
             {
-                int ret = sqlite3_prepare_v2(Connection, connection_string, -1, out pstmt, IntPtr.Zero);
+                int ret = sqlite3_prepare_v2(Connection, utf8_sql, -1, out pstmt, IntPtr.Zero);
                 if (ret == SQLITE_OK)
                 {
                     // Stepping stops at the first result other than SQLITE_ROW, so an error
                     // mid-way returns the rows read so far.
                     while (sqlite3_step(pstmt) == SQLITE_ROW)
                     {
-                        res.Add(action(pstmt));
+                        res.Add(func(pstmt));
                     }
                 }
                 else
@@ -317,7 +317,7 @@ namespace MirPlugin.Data
             }
         }
 
-        public override IEnumerable<T> Reader<T>(string sql, Action<IntPtr, T> func)
+        public override IEnumerable<T> Reader<T>(string sql, Action<IntPtr, T> action)
         {
             if (Connection == IntPtr.Zero)
             {
@@ -330,17 +330,17 @@ namespace MirPlugin.Data
             }
             List<T> res = new List<T>();
             IntPtr pstmt = IntPtr.Zero;
-            string connection_string = String2UTF8(sql);
+            string utf8_sql = String2UTF8(sql);
             try
             {
-                int ret = sqlite3_prepare_v2(Connection, connection_string, -1, out pstmt, IntPtr.Zero);
+                int ret = sqlite3_prepare_v2(Connection, utf8_sql, -1, out pstmt, IntPtr.Zero);
                 if (ret == SQLITE_OK)
                 {
                     while (sqlite3_step(pstmt) == SQLITE_ROW)
                     {
                         // A fresh T is created for each row for func to fill.
                         T obj = new T();
-                        func(pstmt, obj);
+                        action(pstmt, obj);
                         res.Add(obj);
                     }
                 }
