@@ -53,22 +53,21 @@ namespace MirPlugin
         /// <param name="v"></param>
         private int GetValue(AutoValueValue v)
         {
-            int t = 0;
+            int result = 0;
             if (!string.IsNullOrEmpty(v.Table))
             {
-                int? r = null;
                 var sqlselect = string.Format("select value from {0}  where userName = '{1}' and key='{2}' ", v.Table, v.UserName, v.Key)
                     + (string.IsNullOrEmpty(v.Type) ? "" : " and type='" + v.Type + "'");
-                r = SqlFactory.Instance.Reader<int?>(sqlselect, seg => SqlFactory.Instance.ConvertInt(seg, 0)).FirstOrDefault();
-                if (!r.HasValue)
+                int? stored = SqlFactory.Instance.Reader<int?>(sqlselect, seg => SqlFactory.Instance.ConvertInt(seg, 0)).FirstOrDefault();
+                if (!stored.HasValue)
                 {
                     sqlselect = string.Format("replace into {0} (userName,key,value{1}) values('{2}','{3}',0{4});", v.Table, string.IsNullOrEmpty(v.Type) ? "" : ",type", v.UserName, v.Key, (string.IsNullOrEmpty(v.Type) ? "" : ",'" + v.Type + "'"));
                     SqlFactory.Execute(sqlselect);
                 }
 
-                t = r ?? 0;
+                result = stored ?? 0;
             }
-            return t;
+            return result;
         }
         private AutoValueType GetType(string type)
         {
@@ -134,10 +133,10 @@ namespace MirPlugin
                         v.Value += (int)value;
                         break;
                     case "*":
-                        v.Value = (int)((decimal)v.Value * value);
+                        v.Value = (int)(v.Value * value);
                         break;
                     case "%":
-                        v.Value = (int)((decimal)v.Value % value);
+                        v.Value = (int)(v.Value % value);
                         break;
                 }
                 if (!string.IsNullOrEmpty(v.Table))
@@ -151,11 +150,11 @@ namespace MirPlugin
                     var att = GetType(v.Type);
                     if (att != null)
                     {
-                        var val = att.Keys.Sum(s => s.Value);
-                        if (val != att.Sum)
+                        var sum = att.Keys.Sum(s => s.Value);
+                        if (sum != att.Sum)
                         {
-                            att.Sum = val;
-                            SendLabel(userInstance, att.GotoLabel, att.ResultKey, val);
+                            att.Sum = sum;
+                            SendLabel(userInstance, att.GotoLabel, att.ResultKey, sum);
                         }
                     }
                 }

@@ -63,12 +63,12 @@ namespace MirPlugin
             /// </summary>
             public decimal SetOffset(decimal offset, int rate = 1)
             {
-                var tmp = offset + this.probability;
+                var end = offset + this.probability;
                 // Bounds are scaled by the rate and truncated to int, so with rate 100 an offset
                 // of 0.5 and a probability of 0.25 give min 50 and max 75. The returned offset is
                 // unscaled, so the next entry starts where this one ends.
                 this.min = (int)(offset * rate);
-                this.max = (int)(tmp * rate);
+                this.max = (int)(end * rate);
                 return offset + this.probability;
             }
         }
@@ -99,7 +99,7 @@ namespace MirPlugin
             string sParam9, int nParam9, string sParam10, int nParam10)
         {
             var name = UserVarValue.GetVariableString(npc, PlayObject, "USERNAME");
-            UserCacheFactory.InserUser(name, PlayObject);
+            UserCacheFactory.InsertUser(name, PlayObject);
             return true;
         }
 
@@ -224,13 +224,13 @@ namespace MirPlugin
                         SQLUserCmd.SetArrayValue(new List<string[]>(), 1, lab, (s, o) => UserVarValue.SetVal(npc, PlayObject, s, o == null ? string.Empty : o.ToString()));
                         return true;
                     }
-                    var t = SqlFactory.QuerySQLList(resource.Resource, resource.Len, resource.Cache);
-                    ds.AddRange(t);
+                    var rows = SqlFactory.QuerySQLList(resource.Resource, resource.Len, resource.Cache);
+                    ds.AddRange(rows);
                 }
 
-                // This takes the shortest row length, not the longest. It is 0 when no rows were
+                // This takes the shortest row length. It is 0 when no rows were
                 // read, and SetArrayValue below then gets -1.
-                var maxLen = ds == null || !ds.Any() ? 0 : ds.Min(s => s.Length);
+                var minLen = ds == null || !ds.Any() ? 0 : ds.Min(s => s.Length);
                 LogHelper.Debug($"rand sql count :{ds.Count}");
                 // Column 0 is the id, column 1 is the weight, and the remaining columns are the
                 // values. Rows with fewer than two columns are dropped without a message.
@@ -247,10 +247,10 @@ namespace MirPlugin
                     // entry picked last time was removed and the ranges must close the gap it
                     // left.
                     randoms = randoms.OrderBy(s => System.Guid.NewGuid()).ToList();
-                    decimal tmp = 0;
+                    decimal offset = 0;
                     randoms.ForEach(s =>
                     {
-                        tmp = s.SetOffset(tmp, 100);
+                        offset = s.SetOffset(offset, 100);
                     });
                     // The draw spans [0, largest max), so the weights do not need to add up
                     // to any fixed total. Rows that scale to an empty range, such as a probability
@@ -270,7 +270,7 @@ namespace MirPlugin
                         LogHelper.Debug($"results count :{results.Count}");
                     }
                 }
-                SQLUserCmd.SetArrayValue(results, maxLen - 1, lab, (s, o) => UserVarValue.SetVal(npc, PlayObject, s, o == null ? string.Empty : o.ToString()));
+                SQLUserCmd.SetArrayValue(results, minLen - 1, lab, (s, o) => UserVarValue.SetVal(npc, PlayObject, s, o == null ? string.Empty : o.ToString()));
             }
             else
             {
@@ -297,7 +297,7 @@ namespace MirPlugin
             // Entries with weight 0 are dropped, but the ids of later entries are unchanged. For
             // "30,0,-1", id 0 gets 30 and id 2 is missing until the -1 rule adds id -1.
             var kvs = rang.Split(',').Select((s, i) => new RandomEntity { id = i, probability = s.DecimalWrapper() }).Where(s => s.probability != 0).OrderBy(s => System.Guid.NewGuid()).ToList();
-            decimal tmp = 0;
+            decimal offset = 0;
             // A weight of -1 marks the remainder. All -1 entries become a single entry with id -1
             // and weight 100 minus the sum of the others. The remainder weight is 0 when no other
             // entries are left, and it turns negative when the others add up to more than 100.
@@ -308,7 +308,7 @@ namespace MirPlugin
             }
             kvs.ForEach(s =>
             {
-                tmp = s.SetOffset(tmp, 100);
+                offset = s.SetOffset(offset, 100);
             });
             var value = RandomCommon.Get(0, kvs.Any() ? kvs.Max(s => s.max) - 1 : 0);
             var item = kvs.Where(s => s.min <= value && s.max > value).FirstOrDefault();
@@ -400,19 +400,19 @@ namespace MirPlugin
         {
             var lab = sParam1;
             var count = nParam2;
-            var k = sRawParam3;
+            var loopVar = sRawParam3;
             for (int i = 0; i < count; i++)
             {
-                if (!string.IsNullOrEmpty(k))
+                if (!string.IsNullOrEmpty(loopVar))
                 {
                     // The loop variable is read back from the second jump on. If the label sets
                     // it to count or higher, the loop stops early. When no variable is named, the
                     // label simply runs count times.
-                    if (i > 0 && UserVarValue.GetInt(npc, PlayObject, k) >= count)
+                    if (i > 0 && UserVarValue.GetInt(npc, PlayObject, loopVar) >= count)
                     {
                         break;
                     }
-                    UserVarValue.SetVal(npc, PlayObject, k, i);
+                    UserVarValue.SetVal(npc, PlayObject, loopVar, i);
                 }
                 OutDLL.TNormNpc_GotoLable(npc, PlayObject, lab, false);
             }
@@ -448,11 +448,11 @@ namespace MirPlugin
                         SQLUserCmd.SetArrayValue(new string[] { }, arrayLabel, (s, o) => UserVarValue.SetVal(npc, PlayObject, s, o == null ? string.Empty : o.ToString()));
                         return true;
                     }
-                    var t = SqlFactory.QuerySQLList(resource.Resource, resource.Len, resource.Cache);
-                    ds.AddRange(t);
+                    var rows = SqlFactory.QuerySQLList(resource.Resource, resource.Len, resource.Cache);
+                    ds.AddRange(rows);
                 }
 
-                var maxLen = ds == null || !ds.Any() ? 0 : ds.Min(s => s.Length);
+                var minLen = ds == null || !ds.Any() ? 0 : ds.Min(s => s.Length);
                 foreach (var selectItem in ds)
                 {
                     // Each row is written into the array variable before the jump, so the label

@@ -59,16 +59,16 @@ namespace MirPlugin
             var sVal = sRawParam3;
 
 
-            var dataf = sParam2;
+            var format = sParam2;
             var tic = sParam1;
 
             var dt = ConvertClass.DateTickWrapper(tic);
             // An unreadable time or an empty format string both give a null result.
-            if (dt.HasValue && !string.IsNullOrEmpty(dataf))
+            if (dt.HasValue && !string.IsNullOrEmpty(format))
             {
                 try
                 {
-                    var s = dt.Value.ToString(string.IsNullOrEmpty(dataf) ? "yyyy-MM-dd HH:mm:ss" : dataf);
+                    var s = dt.Value.ToString(string.IsNullOrEmpty(format) ? "yyyy-MM-dd HH:mm:ss" : format);
                     UserVarValue.SetVal(npc, PlayObject, sVal, s);
                 }catch (Exception)
                 {

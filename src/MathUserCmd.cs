@@ -40,10 +40,10 @@ namespace MirPlugin
 
             // A null or empty parameter 2 splits into one empty entry, so the sum depends on what
             // DecimalWrapper returns for an empty string.
-            var percentageStr = (string.IsNullOrEmpty(sParam2) ? string.Empty : sParam2).Split(',').Select(s => ConvertClass.DecimalWrapper(s)).Sum();
+            var percentageSum = (string.IsNullOrEmpty(sParam2) ? string.Empty : sParam2).Split(',').Select(s => ConvertClass.DecimalWrapper(s)).Sum();
             // The listed percentages are added before scaling, and the cast truncates toward zero.
             // Example: val 250 with "10,5" gives 250 * 0.15 = 37.5, stored as 37.
-            var newVal = (int)(val * ((decimal)percentageStr / 100));
+            var newVal = (int)(val * (percentageSum / 100));
             UserVarValue.SetVal(npc, PlayObject, targetVar, newVal);
 
 

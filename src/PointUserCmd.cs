@@ -41,12 +41,12 @@ namespace MirPlugin
         {
             try
             {
-                var type = PointManagent.Instance.GetServiceByName(sParam1);
+                var service = PointManagent.Instance.GetServiceByName(sParam1);
                 var objnpc = OutDLL.TUserEngine_FunctionNPC();
                 // A "@" is prefixed because the label is stored without it. The jump goes through
                 // the engine's function NPC, not the calling npc.
-                if (type != null && type.Type != null && !string.IsNullOrEmpty(type.Type.GotoStr))
-                    OutDLL.TNormNpc_GotoLable(objnpc, PlayObject, "@" + type.Type.GotoStr, false);
+                if (service != null && service.Type != null && !string.IsNullOrEmpty(service.Type.GotoStr))
+                    OutDLL.TNormNpc_GotoLable(objnpc, PlayObject, "@" + service.Type.GotoStr, false);
             }
             catch (Exception ex)
             {

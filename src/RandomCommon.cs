@@ -25,11 +25,11 @@ namespace MirPlugin
             {
                 randomList = new Queue<int>(Enumerable.Range(0, count).OrderBy(x => Guid.NewGuid()));
             }
-            int readom = randomList.Dequeue();
+            int draw = randomList.Dequeue();
             int range = max - min;
             // Scales the draw into the range; for example min 5, max 10, draw 50000 gives 6 *
             // 50000 / 100000 + 5 = 8.
-            int baseRandom = (int)((long)(range + 1) * readom / count) + min;
+            int baseRandom = (int)((long)(range + 1) * draw / count) + min;
             baseRandom = baseRandom < 0 ? -baseRandom : baseRandom;
             baseRandom = baseRandom > max ? baseRandom % max : baseRandom;
             return baseRandom;

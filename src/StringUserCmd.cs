@@ -65,8 +65,8 @@ namespace MirPlugin
             // The engine name includes the whole script text, so each distinct script gets its own
             // entry in JsManage.
             var engineName = $"jsListView&&{strJS}";
-            var sReault = Common.JsManage.JsFormat(engineName, strJS, lstParams);
-            UserVarValue.SetVal(npc, PlayObject, valCode, sReault);
+            var sResult = Common.JsManage.JsFormat(engineName, strJS, lstParams);
+            UserVarValue.SetVal(npc, PlayObject, valCode, sResult);
             return true;
         }
 
@@ -92,8 +92,8 @@ namespace MirPlugin
             }
             var valCode = sRawParam3;
             var engineName = $"jsView&&{strJS}";
-            var sReault = Common.JsManage.JsFormat(engineName, strJS, lstParams);
-            UserVarValue.SetVal(npc, PlayObject, valCode, sReault);
+            var sResult = Common.JsManage.JsFormat(engineName, strJS, lstParams);
+            UserVarValue.SetVal(npc, PlayObject, valCode, sResult);
             return true;
         }
 

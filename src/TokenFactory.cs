@@ -49,16 +49,16 @@ namespace MirPlugin
             return ret;
         }
 
-        private Token GetUserToken(ConcurrentDictionary<string, Token> token, string key)
+        private Token GetUserToken(ConcurrentDictionary<string, Token> tokens, string key)
         {
-            if (token == null) return null;
+            if (tokens == null) return null;
 
-            if (!token.ContainsKey(key))
+            if (!tokens.ContainsKey(key))
             {
                 return null;
             }
             Token ret = null;
-            token.TryGetValue(key, out ret);
+            tokens.TryGetValue(key, out ret);
             return ret;
         }
 

@@ -60,13 +60,13 @@ namespace MirPlugin
             // passes the check.
             if (string.IsNullOrEmpty(keyVal) || string.IsNullOrEmpty(token)) return false;
 
-            var cleanResult = TokenFactory.Instance.check(userName, keyVal, token);
-            if (cleanResult.Item2)
+            var checkResult = TokenFactory.Instance.check(userName, keyVal, token);
+            if (checkResult.Item2)
             {
                 UserVarValue.SetVal(npc, PlayObject, keyVal, string.Empty);
             }
 
-            return cleanResult.Item1;
+            return checkResult.Item1;
         }
 
         //$token_apply[sRawParam1][sParam2]

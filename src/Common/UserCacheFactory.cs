@@ -24,7 +24,7 @@ namespace MirPlugin.Common
         }
 
 
-        public static void InserUser(string userName, IntPtr p)
+        public static void InsertUser(string userName, IntPtr p)
         {
             GetUserCache()?.Add(userName, p.ToInt64());
         }

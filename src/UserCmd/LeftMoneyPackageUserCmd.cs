@@ -60,7 +60,7 @@ namespace MirPlugin.UserCmd
                 UserVarValue.SetVal(npc, PlayObject, string.Format("{0}.cnt", varName), 0);
                 return false;
             }
-            var ret = LeftMoneyFactory.@get(package, humName);
+            var ret = LeftMoneyFactory.get(package, humName);
             UserVarValue.SetVal(npc, PlayObject, string.Format("{0}.money", varName), (int)Math.Round(ret * 100));
             UserVarValue.SetVal(npc, PlayObject, string.Format("{0}.cnt", varName), package.Size);
             LeftMoneyPackage p;
