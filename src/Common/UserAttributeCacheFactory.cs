@@ -253,8 +253,8 @@ namespace MirPlugin.Common
         {
             if (type > 10000)
             {
-                int typeThousandth = type - 10000;
-                string label = AttributePosition.Instance.GetAttributeEventDetail(typeThousandth);
+                int eventIndex = type - 10000;
+                string label = AttributePosition.Instance.GetAttributeEventDetail(eventIndex);
                 IntPtr normNpc = OutDLL.TUserEngine_FunctionNPC();
                 IntPtr p = baseObject;
                 if (!string.IsNullOrEmpty(label))

@@ -28,7 +28,7 @@ namespace MirPlugin.Event
             HumanMagicAttackEventAction = new MirEvent<AttackActionMagic>(OutDLL.GetObjectMagicAttackEvent(), HumanMagicAttackEvent);
         }
 
-        private bool IsBoos(string name)
+        private bool IsBoss(string name)
         {
             if (!string.IsNullOrEmpty(name) && AttributePosition.Instance.BossMap != null)
                 return AttributePosition.Instance.BossMap.ContainsKey(name);
@@ -42,23 +42,23 @@ namespace MirPlugin.Event
         /// </summary>
         private static decimal GetArmor(decimal damage, decimal armor)
         {
-            decimal seq_agin_rate = default(decimal);
-            armor /= new decimal(5);
+            decimal result;
+            armor /= 5m;
             if (armor < 0)
             {
                 armor = -armor;
-                decimal factor = new decimal(0.06);
-                seq_agin_rate = factor * armor / (1 + factor * armor);
-                seq_agin_rate = damage * (1 + seq_agin_rate);
+                decimal factor = 0.06m;
+                result = factor * armor / (1 + factor * armor);
+                result = damage * (1 + result);
             }
             else
             {
-                decimal factor = new decimal(0.06);
-                seq_agin_rate = factor * armor / (1 + factor * armor);
-                seq_agin_rate = damage * (1 - seq_agin_rate);
+                decimal factor = 0.06m;
+                result = factor * armor / (1 + factor * armor);
+                result = damage * (1 - result);
             }
-            LogHelper.Debug(string.Format("GetArmor,damage{0},armor:{1},ret:{2}", damage, armor, seq_agin_rate));
-            return seq_agin_rate;
+            LogHelper.Debug(string.Format("GetArmor,damage{0},armor:{1},ret:{2}", damage, armor, result));
+            return result;
         }
 
         /// <summary>
@@ -91,7 +91,7 @@ namespace MirPlugin.Event
                         case AttributeAttackPosition.BossDamage:
                             // The boss bonus applies only when the target is not human and its
                             // name is in BossMap.
-                            if (!struckObject.IsHuman && IsBoos(struckObject.Name))
+                            if (!struckObject.IsHuman && IsBoss(struckObject.Name))
                             {
                                 damage += AttributePosition.MergeNotBase(nDamage, p.Value.Item1, p.Value.Item2);
                                 LogHelper.Debug(string.Format("itemType:{0},v1:{1},v2:{2},value：", attackItem, p.Value.Item1, p.Value.Item2) + damage);
@@ -204,7 +204,7 @@ namespace MirPlugin.Event
                             }
                             break;
                         case AttributeStruckPosition.ResistBoss:
-                            if (!attackObject.IsHuman && IsBoos(attackObject.Name))
+                            if (!attackObject.IsHuman && IsBoss(attackObject.Name))
                             {
                                 damage -= AttributePosition.MergeNotBase(nDamage, p.Value.Item1, p.Value.Item2);
                                 LogHelper.Debug(string.Format("itemType:{0},v1:{1},v2:{2},value：", attackItem, p.Value.Item1, p.Value.Item2) + damage);
@@ -242,7 +242,7 @@ namespace MirPlugin.Event
         private class AttackObject
         {
             public IntPtr Object { get; set; }
-            public Int32 State { get; set; }
+            public Int32 RaceServer { get; set; }
             public string Name { get; set; }
             public Dictionary<int, Tuple<decimal, decimal>> AttributeItems { get; set; }
             /// <summary>
@@ -253,14 +253,14 @@ namespace MirPlugin.Event
             {
                 get
                 {
-                    return State <= 1;
+                    return RaceServer <= 1;
                 }
             }
             public AttackObject(IntPtr obj)
             {
                 Object = obj;
                 Name = OutDLL.TBaseObject_sCharName(obj);
-                State = OutDLL.TBaseObject_btRaceServer(obj);
+                RaceServer = OutDLL.TBaseObject_btRaceServer(obj);
                 if (IsHuman)
                 {
                     // Humans and monsters read attributes from separate cache queries.
@@ -278,7 +278,7 @@ namespace MirPlugin.Event
         /// </summary>
         private int AttackEventAction(IntPtr baseObject, IntPtr attackBaseObject, int nX, int Ny, byte btDir, short wMagicID, int nDamage, bool isMagic)
         {
-            decimal lastDamage = (decimal)nDamage;
+            decimal lastDamage = nDamage;
             var transmitValue = new Transmit();
             var attackObject = new AttackObject(baseObject);
             var struckObject = new AttackObject(attackBaseObject);

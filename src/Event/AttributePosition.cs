@@ -232,7 +232,6 @@ namespace MirPlugin.Event
       if (UserItemEquipSize > 0 && UserItemEquipLength > 0)
       {
         var perAddr = OutDLL.TSmartObject_UseItems(baseObject);
-        var userItems = new EquipItem[UserItemEquipSize];
         for (int i = 0; i < UserItemEquipSize; i++)
         {
           var equipIndex = Marshal.ReadInt32(perAddr, UserItemEquipIndex);
@@ -252,7 +251,6 @@ namespace MirPlugin.Event
           // The pointer advances for every slot, empty or not, so the slot positions stay aligned.
           perAddr = IntPtr.Add(perAddr, UserItemEquipLength);
         }
-        userItems = null;
       }
     }
     public short[] GetInlay(IntPtr addr)
@@ -308,10 +306,9 @@ namespace MirPlugin.Event
         LogHelper.Warn("reader user item value error");
         return;
       }
-      IEnumerable<short> equipsIdx = new short[] { };
       // Each item contributes its inlays plus its own index. Zero entries are dropped before
       // lookup.
-      equipsIdx = itemEquip.SelectMany(s => (s.Inlays ?? new short[0]).Concat(new[] { (short)s.EquipIndex })).Where(s => s != 0);
+      IEnumerable<short> equipsIdx = itemEquip.SelectMany(s => (s.Inlays ?? new short[0]).Concat(new[] { (short)s.EquipIndex })).Where(s => s != 0);
 
       var equipAttrIdx = equipsIdx.SelectMany(s=> GetAttributeIdxDetail(s) ?? new AttributeIdxDetail[0]).Where(s=>s != null);
 
@@ -331,7 +328,7 @@ namespace MirPlugin.Event
       {
         // Entries that share both attribute type and value type are summed into one. For example,
         // two +5 entries become one +10.
-        var item = equipAttrIdx.GroupBy(s => new
+        var details = equipAttrIdx.GroupBy(s => new
         {
           type = s.Type,
           valueType = s.ValueType
@@ -343,7 +340,7 @@ namespace MirPlugin.Event
         }).OrderBy(s => s.Type);
         // The entry is stored for 365 days, so it effectively lasts until it is cleared or
         // rebuilt.
-        UserAttributeCacheFactory.Instance.Set(BaseObject, userName, 0, item, new TimeSpan(365, 0, 0, 0));
+        UserAttributeCacheFactory.Instance.Set(BaseObject, userName, 0, details, new TimeSpan(365, 0, 0, 0));
       }
       // The callback runs after the cache is rebuilt and before the diff, so changes it makes also
       // trigger events.

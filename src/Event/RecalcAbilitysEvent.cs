@@ -24,17 +24,17 @@ namespace MirPlugin.Event
         {
             if(value1 == value2 && value1 == 0)
                 return;
-            AttributePositionAction ipointer = AttributePosition.Instance.GetAttributePositionAction(etype);
-            if (ipointer != null)
+            AttributePositionAction positionAction = AttributePosition.Instance.GetAttributePositionAction(etype);
+            if (positionAction != null)
             {
-                var value = ipointer.Get(basePtr, currentPtr);
+                var value = positionAction.Get(basePtr, currentPtr);
                 if (value.HasValue)
                 {
                     LogHelper.Debug(string.Concat("change RecalcAbilitysEvent SetValue,item:", etype.ToString(), ",value:", value));
                     value1 = AttributePosition.Merge(value.Value, value1, value2);
                 }
-                LogHelper.Debug(string.Concat("change RecalcAbilitysEvent SetValue,item:", etype.ToString(), ",value:", value1,",type:",ipointer.DataType));
-                ipointer.Set(basePtr, currentPtr, (int)value1);
+                LogHelper.Debug(string.Concat("change RecalcAbilitysEvent SetValue,item:", etype.ToString(), ",value:", value1,",type:",positionAction.DataType));
+                positionAction.Set(basePtr, currentPtr, (int)value1);
             }
             else
             {
@@ -54,18 +54,18 @@ namespace MirPlugin.Event
                 try
                 {
                     var userCurrentP = OutDLL.TBaseObject_WAbility(baseObject);
-                    string hum = OutDLL.TBaseObject_sCharName(baseObject);
-                    AttributePosition.Instance.UpdateBag(baseObject, hum, (o, u) =>
+                    string userName = OutDLL.TBaseObject_sCharName(baseObject);
+                    AttributePosition.Instance.UpdateBag(baseObject, userName, (o, u) =>
                     {
                         // Only attribute types 0 to 1000 are stat slots. Attack, struck and skill
                         // attributes start at 1001 and are handled in combat.
-                        var npack = UserAttributeCacheFactory.Instance.QueryAttritube(o, u, (s) => s.attrType >= 0 && s.attrType < 1001);
-                        if (npack != null)
+                        var attributes = UserAttributeCacheFactory.Instance.QueryAttritube(o, u, (s) => s.attrType >= 0 && s.attrType < 1001);
+                        if (attributes != null)
                         {
                             var type = typeof(AttributePositionEnum);
                             // Keys with no AttributePositionEnum member are skipped, so unknown
                             // stored types cannot reach the cast below.
-                            foreach (var p in from s in npack where Enum.IsDefined(type, s.Key) select s)
+                            foreach (var p in from s in attributes where Enum.IsDefined(type, s.Key) select s)
                             {
                                 SetValue(baseObject, userCurrentP, (AttributePositionEnum)p.Key, p.Value.Item1, p.Value.Item2);
                             }

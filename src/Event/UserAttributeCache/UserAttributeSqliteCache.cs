@@ -212,17 +212,17 @@ namespace MirPlugin.Event.UserAttributeCache
             {
                 int index = type - 10000;
                 string eventNpcEntry = AttributePosition.Instance.GetAttributeEventDetail(index);
-                var g_UserEngine = OutDLL.TUserEngine_FunctionNPC();
-                var UserObject = baseObject;
+                var npc = OutDLL.TUserEngine_FunctionNPC();
+                var player = baseObject;
 
                 if (!String.IsNullOrEmpty(eventNpcEntry))
                 {
                     // N0 is written before the jump is requested, so the type is in place before
                     // the label is reached.
-                    UserVarValue.SetVal(g_UserEngine, UserObject, "N0", type);
-                    OutDLL.TNormNpc_GotoLable(g_UserEngine, UserObject, eventNpcEntry, false);
+                    UserVarValue.SetVal(npc, player, "N0", type);
+                    OutDLL.TNormNpc_GotoLable(npc, player, eventNpcEntry, false);
                 }
-                else UserVarValue.SetVal(g_UserEngine, UserObject, "N0", 0);
+                else UserVarValue.SetVal(npc, player, "N0", 0);
             }
         }
         /// <summary>
