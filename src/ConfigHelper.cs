@@ -69,14 +69,14 @@ namespace MirPlugin
                 FileInfo info = new FileInfo(dir);
                 if (info.Extension != ".pak")
                 {
-                    var envirDir = ConfigConst.GetConfig(ConfigConst.baseDir);
-                    envirDir = envirDir + "\\" + dir;
-                    bool childPath = Path.IsPathRooted(file);
+                    var resourceDir = ConfigConst.GetConfig(ConfigConst.baseDir);
+                    resourceDir = resourceDir + "\\" + dir;
+                    bool rooted = Path.IsPathRooted(file);
                     if (!string.IsNullOrEmpty(file))
                     {
-                        if (!childPath)
+                        if (!rooted)
                         {
-                            file = envirDir + "\\" + file;
+                            file = resourceDir + "\\" + file;
                         }
                         file = Path.GetFullPath(file);
                         LogHelper.Info("loding file:" + file);

@@ -13,8 +13,8 @@ namespace MirPlugin
 
         public static void Info(string msg)
         {
-            string tds = "info";
-            var sw = StreamWriters.ContainsKey(tds) ? StreamWriters[tds] : null;
+            string logType = "info";
+            var sw = StreamWriters.ContainsKey(logType) ? StreamWriters[logType] : null;
             if (sw == null)
                 return;
             var mb = new StackTrace().GetFrame(1).GetMethod();
@@ -29,8 +29,8 @@ namespace MirPlugin
         {
             if (ConfigHelper.Instance != null && !ConfigHelper.Instance.GetBool(ConfigConst.debug))
                 return;
-            string tds = "sql";
-            var sw = StreamWriters.ContainsKey(tds) ? StreamWriters[tds] : null;
+            string logType = "sql";
+            var sw = StreamWriters.ContainsKey(logType) ? StreamWriters[logType] : null;
             if (sw == null)
                 return;
             var mb = new StackTrace().GetFrame(1).GetMethod();
@@ -43,8 +43,8 @@ namespace MirPlugin
 
         public static void Error(string msg)
         {
-            string tds = "error";
-            var sw = StreamWriters.ContainsKey(tds) ? StreamWriters[tds] : null;
+            string logType = "error";
+            var sw = StreamWriters.ContainsKey(logType) ? StreamWriters[logType] : null;
             if (sw == null)
                 return;
             var mb = new StackTrace().GetFrame(1).GetMethod();
@@ -59,8 +59,8 @@ namespace MirPlugin
         {
             if (ConfigHelper.Instance!=null && !ConfigHelper.Instance.GetBool(ConfigConst.debug))
                 return;
-            string tds = "debug";
-            var sw = StreamWriters.ContainsKey(tds) ? StreamWriters[tds] : null;
+            string logType = "debug";
+            var sw = StreamWriters.ContainsKey(logType) ? StreamWriters[logType] : null;
             if (sw == null)
                 return;
 
@@ -75,8 +75,8 @@ namespace MirPlugin
 
         public static void Warn(string msg)
         {
-            string tds = "warn";
-            var sw = StreamWriters.ContainsKey(tds) ? StreamWriters[tds] : null;
+            string logType = "warn";
+            var sw = StreamWriters.ContainsKey(logType) ? StreamWriters[logType] : null;
             if (sw == null)
                 return;
             var mb = new StackTrace().GetFrame(1).GetMethod();
@@ -128,8 +128,8 @@ namespace MirPlugin
                 if (string.IsNullOrEmpty(curPath)) {
                     continue;
                 }
-                bool childPath = Path.IsPathRooted(curPath);
-                if (!childPath)
+                bool rooted = Path.IsPathRooted(curPath);
+                if (!rooted)
                 {
                     curPath = baseDir + "\\" + curPath;
                 }
@@ -145,7 +145,7 @@ namespace MirPlugin
 
         public static string LogPath { get; set; }
 
-        public static void InitializeLogSystem(string item, string currentPath)
+        public static void InitializeLogSystem(string logType, string currentPath)
         {
             FileInfo file = new FileInfo(currentPath);
             // The full path: Mono cannot open a relative path that holds "/\\" (baseDir + "\\" + file).
@@ -161,8 +161,8 @@ namespace MirPlugin
                 file.Create().Dispose();
             }
             StreamWriter sw = new StreamWriter(currentPath, true);
-            StreamWriters.Add(item, sw);
-            StreamPaths.Add(item, currentPath);
+            StreamWriters.Add(logType, sw);
+            StreamPaths.Add(logType, currentPath);
         }
     }
 }

@@ -53,7 +53,7 @@ namespace MirPlugin
         /// <summary>
         /// Snapshot of byte value text, keyed by absolute address.
         /// </summary>
-        Dictionary<IntPtr, string> temp = new Dictionary<IntPtr, string>();
+        Dictionary<IntPtr, string> snapshot = new Dictionary<IntPtr, string>();
         public Memory()
         {
             InitializeComponent();
@@ -120,10 +120,10 @@ namespace MirPlugin
             string txt = obj.ToString();
             if (string.IsNullOrEmpty(txt))
                 return 0;
-            decimal sum = 0;
-            if (decimal.TryParse(txt, out sum))
+            decimal parsed = 0;
+            if (decimal.TryParse(txt, out parsed))
             {
-                return (int)sum;
+                return (int)parsed;
             }
             return 0;
         }
@@ -131,7 +131,7 @@ namespace MirPlugin
         /// <summary>
         /// This works like ConvertInt but returns a long.
         /// </summary>
-        public long ConvertDouble(object obj)
+        public long ConvertLong(object obj)
         {
             if (obj == null)
                 return 0L;
@@ -139,10 +139,10 @@ namespace MirPlugin
             string txt = obj.ToString();
             if (string.IsNullOrEmpty(txt))
                 return 0L;
-            decimal sum = 0;
-            if (decimal.TryParse(txt, out sum))
+            decimal parsed = 0;
+            if (decimal.TryParse(txt, out parsed))
             {
-                return (long)sum;
+                return (long)parsed;
             }
             return 0L;
         }
@@ -434,7 +434,7 @@ namespace MirPlugin
             // it, because the keys are absolute addresses and overlapping bytes still line up.
             if(lastAddress != ba)
             {
-                this.temp.Clear();
+                this.snapshot.Clear();
                 lastAddress = ba;
             }
 
@@ -450,7 +450,7 @@ namespace MirPlugin
                 // Snapshot values are keyed by absolute address, so a byte turns red only when the
                 // snapshot has an entry for that address and its text differs. Bytes with no
                 // snapshot entry stay black.
-                var oldValue = temp.ContainsKey(intPtr) ? temp[intPtr] : string.Empty;
+                var oldValue = snapshot.ContainsKey(intPtr) ? snapshot[intPtr] : string.Empty;
                 viewItem.SubItems.Add(oldValue);
                 intPtr = IntPtr.Add(intPtr, 1);
                 if (!string.IsNullOrEmpty(oldValue) && oldValue != value)
@@ -474,15 +474,15 @@ namespace MirPlugin
         /// </summary>
         private void SaveCacheToolStripMenuItem_Click(object sender, EventArgs e)
         {
-            this.temp.Clear();
+            this.snapshot.Clear();
             foreach (ListViewItem item in lst_bytes.Items.Cast<ListViewItem>())
             {
                 string address = item.Text;
                 string value = item.SubItems[2].Text;
                 IntPtr intPtr = new IntPtr(ConvertInt(address));
-                if (!this.temp.ContainsKey(intPtr))
+                if (!this.snapshot.ContainsKey(intPtr))
                 {
-                    this.temp.Add(intPtr, value);
+                    this.snapshot.Add(intPtr, value);
                 }
                 
             }
@@ -590,7 +590,7 @@ namespace MirPlugin
                 }
                 else if (type == "long")
                 {
-                    Marshal.WriteInt64(intPtr, ConvertDouble(textBox1.Text));
+                    Marshal.WriteInt64(intPtr, ConvertLong(textBox1.Text));
                     changeItem.SubItems[5].Text = textBox1.Text;
                 }
                 else if(type == "string")
@@ -600,8 +600,8 @@ namespace MirPlugin
                     // At most length bytes are copied and the rest stay zero, so exactly length
                     // bytes are always written. For example, length 8 with "abc" writes 3 bytes
                     // followed by 5 zeros.
-                    int _length = bytes.Length > sourceBytes.Length ? sourceBytes.Length : bytes.Length;
-                    for (int i = 0; i < _length; i++)
+                    int copyLength = bytes.Length > sourceBytes.Length ? sourceBytes.Length : bytes.Length;
+                    for (int i = 0; i < copyLength; i++)
                     {
                         bytes[i] = sourceBytes[i];
                     }

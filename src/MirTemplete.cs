@@ -32,14 +32,14 @@ namespace MirPlugin
             if (execRet != null)
             {
                 StringBuilder builder = new StringBuilder();
-                foreach (var ret in execRet)
+                foreach (var row in execRet)
                 {
-                    string curtmp = templete;
-                    for (int i = 0; i < ret.Length; i++)
+                    string filled = templete;
+                    for (int i = 0; i < row.Length; i++)
                     {
-                        curtmp = curtmp.Replace("$[" + i + "]$", ret[i]);
+                        filled = filled.Replace("$[" + i + "]$", row[i]);
                     }
-                    builder.Append(curtmp);
+                    builder.Append(filled);
                 }
                 return builder.ToString();
             }

@@ -59,25 +59,25 @@ namespace MirPlugin.Common
                 // Format before>interval>current, e.g. "1,2>500>3" gives pairs (1,3) and (2,3)
                 // with a 500 ms interval; values converting to 0 are dropped, and a 0 interval
                 // rejects the filter.
-                var value = filter.Replace(" ", string.Empty).Split('>');
-                if (value.Length != 3) {
+                var parts = filter.Replace(" ", string.Empty).Split('>');
+                if (parts.Length != 3) {
                     LogHelper.Warn("filter error:" + filter); break; 
                 }
 
-                var time = value[1].IntegerWrapper();
-                if (time == 0)
+                var interval = parts[1].IntegerWrapper();
+                if (interval == 0)
                 {
                     LogHelper.Warn("filter error:" + filter); break;
                 }
 
-                var actionBefore = value[0].Split(',').Select(s => s.IntegerWrapper()).Where(s => s!=0);
-                var actionCurrent = value[2].Split(',').Select(s => s.IntegerWrapper()).Where(s => s!=0);
+                var actionBefore = parts[0].Split(',').Select(s => s.IntegerWrapper()).Where(s => s!=0);
+                var actionCurrent = parts[2].Split(',').Select(s => s.IntegerWrapper()).Where(s => s!=0);
 
                 foreach (var before in actionBefore)
                 {
                     foreach (var current in actionCurrent)
                     {
-                        GroupItem.Add(new StatisticsGroupItem() { BeforeAction = before, CurrentAction = current, Interval = time });
+                        GroupItem.Add(new StatisticsGroupItem() { BeforeAction = before, CurrentAction = current, Interval = interval });
                     }
                 }
             }

@@ -47,22 +47,22 @@ namespace MirPlugin.Common
             // counts as int.MaxValue.
             var tick = (int)Math.Min((now - LastDate).TotalMilliseconds, int.MaxValue);
             // Only the first filter matching this previous action and this new action is used.
-            var hasItems = StatisticsFactory.GroupItem.Where(s => s.CurrentAction == action).Where(s => s.BeforeAction == this.Action);
-            var fist = hasItems.FirstOrDefault();
-            if (fist != null)
+            var matches = StatisticsFactory.GroupItem.Where(s => s.CurrentAction == action).Where(s => s.BeforeAction == this.Action);
+            var filter = matches.FirstOrDefault();
+            if (filter != null)
             {
                 // Jumps when the gap is at most Interval: with Interval 500, a 320 ms gap jumps
                 // and 501 ms does not.
-                if (tick <= fist.Interval && !String.IsNullOrEmpty(StatisticsFactory.GotoLabel))
+                if (tick <= filter.Interval && !String.IsNullOrEmpty(StatisticsFactory.GotoLabel))
                 {
                     // Variables are named after GotoParams, e.g. "P" gives P.CurrentAction,
                     // P.BeforeAction, P.Interval and P.tick, set before the jump so the label can
                     // read them.
                     if (!String.IsNullOrEmpty(StatisticsFactory.GotoParams))
                     {
-                        UserVarValue.SetVal(StatisticsFactory.QFunction, baseObject, StatisticsFactory.GotoParams + ".CurrentAction", fist.CurrentAction);
-                        UserVarValue.SetVal(StatisticsFactory.QFunction, baseObject, StatisticsFactory.GotoParams + ".BeforeAction", fist.BeforeAction);
-                        UserVarValue.SetVal(StatisticsFactory.QFunction, baseObject, StatisticsFactory.GotoParams + ".Interval", fist.Interval);
+                        UserVarValue.SetVal(StatisticsFactory.QFunction, baseObject, StatisticsFactory.GotoParams + ".CurrentAction", filter.CurrentAction);
+                        UserVarValue.SetVal(StatisticsFactory.QFunction, baseObject, StatisticsFactory.GotoParams + ".BeforeAction", filter.BeforeAction);
+                        UserVarValue.SetVal(StatisticsFactory.QFunction, baseObject, StatisticsFactory.GotoParams + ".Interval", filter.Interval);
                         UserVarValue.SetVal(StatisticsFactory.QFunction, baseObject, StatisticsFactory.GotoParams + ".tick", tick);
                     }
 
